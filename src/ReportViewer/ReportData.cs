@@ -1,0 +1,14 @@
+namespace ReportViewer
+{
+    /// <summary>
+    /// Base type that report views receive their data through.
+    /// </summary>
+    class ReportData
+    {
+
+        public ReportData()
+        {
+        }
+
+    }
+}

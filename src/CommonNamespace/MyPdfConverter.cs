@@ -30,7 +30,9 @@ namespace CommonNamespace
             // a null form the call fails silently, and the caller gets no result either way.
             try
             {
-                XImage xImage = XImage.FromGdiPlusImage(image);
+                System.IO.MemoryStream imageStream = new System.IO.MemoryStream();
+                image.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png);
+                XImage xImage = XImage.FromStream(imageStream);
                 double width = xImage.PointWidth;
                 double height = xImage.PointHeight;
                 PdfPage page = new PdfPage();

@@ -78,6 +78,7 @@ namespace DBAccessNamespace
             manufacturer,       // 19
             stateregister,      // 20
             produced,           // 21
+            nzav = produced,
             size
         }
         /// <summary>

@@ -20,6 +20,7 @@ namespace DBAccessNamespace
         public enum tNames
         {
             id = 0,
+            recid = id,
             serial,
             adcinpmin0,
             adcinpmin1,

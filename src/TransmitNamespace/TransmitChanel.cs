@@ -32,7 +32,7 @@ namespace TransmitNamespace
         public  TransmitChanelWorker _worker;
 		public  State _state;
         public State _cmd = State.size;
-		public List<RaltanoClass> _driverElements;
+		public List<IkarusClass> _driverElements;
 		Thread _thread;
         private  Object _sync = new Object();
 		public string StrFinalMessage = "";
@@ -49,7 +49,7 @@ namespace TransmitNamespace
 		public TransmitChanel(Form_Main formMain)
 		{
 			this._formMain = formMain;
-			this._driverElements = new List<RaltanoClass>();
+			this._driverElements = new List<IkarusClass>();
 
 			this._worker = new TransmitChanelWorker(this);
 
@@ -325,7 +325,7 @@ namespace TransmitNamespace
 			// One pass over all elements. An exception from one element is logged and the pass
 			// goes on to the next.
 			int i, j, ret = 0;
-			RaltanoClass elem = null;
+			IkarusClass elem = null;
 			TypeError error = TypeError.no_error;
 
 			int[] baudrates = new int[]
@@ -349,7 +349,7 @@ namespace TransmitNamespace
 						elem = this._driverElements[i];
 						switch (elem.ConnectionState)
 						{
-							case RaltanoClass.State.disconnected:
+							case IkarusClass.State.disconnected:
 								{
 									this.AddMessage(ClassError.infomessage_error, 0, "Установление связи с устройством...");
 									// Automatic baud rate applies only to a direct COM link,
@@ -377,7 +377,7 @@ namespace TransmitNamespace
 									}
 								}
 								break;
-							case RaltanoClass.State.connected:
+							case IkarusClass.State.connected:
 								{
 									if ((error = elem.WorkLoop()) == TypeError.no_error)
 									{
@@ -417,7 +417,7 @@ namespace TransmitNamespace
             for (int i = 0; i < this._driverElements.Count; i++)
             {
                 // Exact type match, so subclasses are not reset and are logged instead.
-                if (this._driverElements[i].GetType() == typeof(RaltanoClass))
+                if (this._driverElements[i].GetType() == typeof(IkarusClass))
                 {
                     this._driverElements[i].SetDisconnected();
                 }

@@ -286,7 +286,7 @@ namespace ZendaVex
             // _dbMySqlSettings stays set.
             if ((this._dbMySqlSettings = DBMySqlNamespace.DBMYSQLSettings.Load(WorkFolder+"\\Settings\\mysqlsettings.txt")) != null)
             {
-                if (Common.tCode.sql_ok != this._dbMySql.Connect(this._dbMySqlSettings.IpAddress, this._dbMySqlSettings.IpPort, this._dbMySqlSettings.Login, this._dbMySqlSettings.Password, out strerr))
+                if (Common.tCode.sql_ok != this._dbMySql.Connect(this._dbMySqlSettings.IpAddress, this._dbMySqlSettings.IpPort, this._dbMySqlSettings.Login, this._dbMySqlSettings.Password, ref strerr))
                 {
                     MessageBox.Show(strerr, "Информация", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
@@ -498,7 +498,7 @@ namespace ZendaVex
                             // so changes from the settings dialog apply on the next connect. The
                             // SKS6 channel takes only its port name here; its line parameters stay
                             // as set in the constructor.
-                            comparamsdev._type = this._settings.ConnectType == Settings.tConnectType.direct ? TransmitNamespace.ConnectionParams.ChanelType._directcom : TransmitNamespace.ConnectionParams.ChanelType._ethernet_tcp;
+                            comparamsdev._type = this._settings.ConnectType == Settings.tConnectType.direct ? TransmitNamespace.ConnectionParams.ChanelType._directcom : TransmitNamespace.ConnectionParams.ChanelType._ipnet;
                             comparamsdev._ipaddress = this._settings.IPAddress;
                             comparamsdev._ipport = this._settings.IPPort;
                             comparamsdev._comname = this._settings.CommPort;
@@ -963,10 +963,10 @@ namespace ZendaVex
                 if (dbPoverka != null)
                 {
                     dbPoverka.DBFilePath = dbpath;
-                    if (Common.tCode.sql_ok == dbPoverka.Connect(out strerr))
+                    if (Common.tCode.sql_ok == dbPoverka.Connect(ref strerr))
                     {
-                        dbPoverka.Update_ProducedDate(serial, date, out strerr);
-                        dbPoverka.Disconnect(out strerr);
+                        dbPoverka.Update_ProducedDate(serial, date, ref strerr);
+                        dbPoverka.Disconnect(ref strerr);
                     }
                 }
             }
@@ -982,7 +982,7 @@ namespace ZendaVex
             {
                 if (this._dbMySqlSettings != null)
                 {
-                    this._dbMySql.Update_ProducedDate(serial, date, out strerr);
+                    this._dbMySql.Update_ProducedDate(serial, date, ref strerr);
                 }
             }
             catch (Exception ex)
@@ -1224,7 +1224,7 @@ namespace ZendaVex
                 {
                     for (ndx = 0; ndx < this._analizers.Count; ndx++)
                     {
-                        if (Common.tCode.sql_ok != this._dbMySql.AddRecord(this._analizers[ndx], false, out strerror))
+                        if (Common.tCode.sql_ok != this._dbMySql.AddRecord(this._analizers[ndx], false, ref strerror))
                         {
                             MessageBox.Show(strerror, "Информация", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         }
@@ -1255,6 +1255,7 @@ namespace ZendaVex
         private CommonNamespace.tCode ModifyDeviceInfo(ResultAnalizer data, DBMySqlNamespace.DBMYSQL_DataServoceFields fields, out string strerror)
         {
             long id = 0;
+            strerror = "";
             // The record is identified by device type and serial. The version, CRC and option
             // flags are written as decimal strings, and the option flags as "1" or "0".
             DBMySqlNamespace.DBMYSQL_DataRecord datarec = new DBMySqlNamespace.DBMYSQL_DataRecord();
@@ -1270,7 +1271,7 @@ namespace ZendaVex
             datarec.m_crc_tunes = data.Version._CrcTunes.ToString();
             datarec.m_crc_kalibr = data.Version._CrcKalibr.ToString();
             // id starts at 0 and is passed by ref to the writer.
-            return this._dbMySqlSData.DevicesRecord_Write(ref id, datarec, fields, out strerror);
+            return this._dbMySqlSData.DevicesRecord_Write(ref id, datarec, fields, ref strerror);
         }
         #endregion Dirty methods
 
@@ -1294,7 +1295,7 @@ namespace ZendaVex
                 if (dbPoverka != null)
                 {
                     dbPoverka.DBFilePath = dbpath;
-                    if (Common.tCode.sql_ok == dbPoverka.Connect(out strerror))
+                    if (Common.tCode.sql_ok == dbPoverka.Connect(ref strerror))
                     {
                         // The Access connection stays open while the archive dialog is shown and
                         // is closed after the dialog returns.
@@ -1304,7 +1305,7 @@ namespace ZendaVex
                             fa.callOnUpdateReports = new Form_ArchReports.OnUpdateReportsDelegate(this.OnUpdateArchReports);
                             fa.ShowDialog();
                         }
-                        dbPoverka.Disconnect(out strerror);
+                        dbPoverka.Disconnect(ref strerror);
                     }
                 }
             }
@@ -1487,7 +1488,7 @@ namespace ZendaVex
                     if (dbPoverka != null)
                     {
                         dbPoverka.DBFilePath = dbpath;
-                        if (Common.tCode.sql_ok == dbPoverka.Connect(out strerr))
+                        if (Common.tCode.sql_ok == dbPoverka.Connect(ref strerr))
                         {
                             for (ndx = 0; ndx < this._analizers.Count; ndx++)
                             {
@@ -1499,10 +1500,10 @@ namespace ZendaVex
                                 // data object exists.
                                 this._analizers[ndx].PoverkaDate = new System.DateTime(date.Year, date.Month, date.Day,
                                     this._analizers[ndx].PoverkaDate.Hour, this._analizers[ndx].PoverkaDate.Minute, this._analizers[ndx].PoverkaDate.Second);
-                                dbPoverka.Update_Poveritel_Date(this._analizers[ndx], out strerr);
+                                dbPoverka.Update_Poveritel_Date(this._analizers[ndx], ref strerr);
                                 if (this._dbMySqlSettings != null)
                                 {
-                                    this._dbMySql.Update_Poveritel_Date(this._analizers[ndx], out strerr);
+                                    this._dbMySql.Update_Poveritel_Date(this._analizers[ndx], ref strerr);
                                     if (this._dbMySqlSData != null)
                                     {
                                         DBMySqlNamespace.DBMYSQL_DataServoceFields fields = new DBMySqlNamespace.DBMYSQL_DataServoceFields();
@@ -1513,7 +1514,7 @@ namespace ZendaVex
                                         fields.m_Comment = "Установка даты поверки";
 
                                         if (Common.tCode.sql_ok != this._dbMySqlSData.DevicesRecord_WriteFields((int)this._analizers[ndx].Version._SerialNumVar,
-                                            fields, true, out strerr))
+                                            fields, true, ref strerr))
                                         {
                                             MessageBox.Show(strerr, "Информация", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         }
@@ -1521,7 +1522,7 @@ namespace ZendaVex
                                 }
                             }
                             this.RefreshReport(this._analizers.Count > 0 ? this._analizers : null, this._printCalibr, this._settings.Owner, this._settings.FormNumber, this._poverkaUnits);
-                            dbPoverka.Disconnect(out strerr);                            
+                            dbPoverka.Disconnect(ref strerr);                            
                         }
                     }
                 }
@@ -1564,7 +1565,7 @@ namespace ZendaVex
         internal bool CheckDeviceVersionValidity(PeltaTo.DeviceVersion version)
         {
             int ndx;
-            byte hard, soft;
+            ushort hard, soft;
             bool retval = true;
             hard = version._HardwareVersion;
             soft = version._Software;
@@ -1626,11 +1627,11 @@ namespace ZendaVex
                 if (dbPoverka != null)
                 {
                     dbPoverka.DBFilePath = dbpath;
-                    if (Common.tCode.sql_ok == dbPoverka.Connect(out strerr))
+                    if (Common.tCode.sql_ok == dbPoverka.Connect(ref strerr))
                     {
                         str = string.Format("SELECT * FROM {0} ORDER BY {1} ASC",
                             Db.DBAccess_PoverkaCommon.TableName, Db.DBAccess_PoverkaCommon.StrColumnNames[0]);
-                        if (Common.tCode.sql_ok != dbPoverka.GetRecords(str, analizers, out strerr))
+                        if (Common.tCode.sql_ok != dbPoverka.GetRecords(str, analizers, ref strerr))
                         {
                             MessageBox.Show(strerr, "Информация", MessageBoxButtons.OK, MessageBoxIcon.Information);
                             return;
@@ -1656,7 +1657,7 @@ namespace ZendaVex
                                     m_dateto.Year.ToString("D2"), m_dateto.Month.ToString("D2"), m_dateto.Day.ToString("D2"), 
                                     m_dateto.Hour.ToString("D2"), m_dateto.Minute.ToString("D2"), m_dateto.Second.ToString("D2"))
                                 );
-                            retval = this._dbMySql.GetRecords(strsql, analizersfound, out strerr);
+                            retval = this._dbMySql.GetRecords(strsql, analizersfound, ref strerr);
                             switch (retval)
                             {
                                 case Common.tCode.sql_ok:
@@ -1665,7 +1666,7 @@ namespace ZendaVex
                                     // lookup failure is reported and that record is not copied.
                                     if (analizersfound.Count == 0)
                                     {
-                                        if (Common.tCode.sql_ok != this._dbMySql.AddRecord(res, true, out strerr))
+                                        if (Common.tCode.sql_ok != this._dbMySql.AddRecord(res, true, ref strerr))
                                         {
                                             MessageBox.Show(strerr, "Информация", MessageBoxButtons.OK, MessageBoxIcon.Information);
                                         }
@@ -1679,7 +1680,7 @@ namespace ZendaVex
                                     break;
                             }
                         }
-                        dbPoverka.Disconnect(out strerr);
+                        dbPoverka.Disconnect(ref strerr);
                     }
                 }
             }
@@ -1706,12 +1707,12 @@ namespace ZendaVex
             {
                 dbPoverka.DBFilePath = dbpath;
 
-                if (Common.tCode.sql_ok != dbPoverka.Connect(out strerror))
+                if (Common.tCode.sql_ok != dbPoverka.Connect(ref strerror))
                 {
                     MessageBox.Show(strerror, "Информация", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return false;
                 }
-                dbPoverka.Disconnect(out strerror);
+                dbPoverka.Disconnect(ref strerror);
             }
             else
             {
@@ -1788,7 +1789,7 @@ namespace ZendaVex
                         {
                             dbPoverka.DBFilePath = dbpath;
 
-                            if (Common.tCode.sql_ok != dbPoverka.Connect(out strerror))
+                            if (Common.tCode.sql_ok != dbPoverka.Connect(ref strerror))
                             {
                                 if (ndx == (cnt - 1))
                                 {
@@ -1797,7 +1798,7 @@ namespace ZendaVex
                             }
                             else
                             {
-                                if (Common.tCode.sql_ok == dbPoverka.AddRecord(results, out strerror))
+                                if (Common.tCode.sql_ok == dbPoverka.AddRecord(results, ref strerror))
                                 {
                                     if (this.FindAccessRecordById(dbPoverka.DBFilePath, results.RecId))
                                     {
@@ -1835,7 +1836,7 @@ namespace ZendaVex
                             {
                                 if (dbPoverka != null)
                                 {
-                                    dbPoverka.Disconnect(out strerror);
+                                    dbPoverka.Disconnect(ref strerror);
                                 }
                             }
                             catch (Exception) { }
@@ -1877,7 +1878,7 @@ namespace ZendaVex
                 {
                     dbPoverka.DBFilePath = dbpath;
 
-                    if (Common.tCode.sql_ok != dbPoverka.Connect(out strerror))
+                    if (Common.tCode.sql_ok != dbPoverka.Connect(ref strerror))
                     {
                         MessageBox.Show(strerror, "Информация", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         return false;
@@ -1890,11 +1891,11 @@ namespace ZendaVex
                         from = string.Format("SELECT TOP 1 * FROM {0} WHERE {1}={2} ORDER BY {3} ASC", 
                             Db.DBAccess_PoverkaCommon.TableName, Db.DBAccess_PoverkaCommon.StrColumnNames[0], recId,
                             Db.DBAccess_PoverkaCommon.StrColumnNames[0]);
-                        retval = dbPoverka.GetRecords(from, analizers, out strerror);
+                        retval = dbPoverka.GetRecords(from, analizers, ref strerror);
 
                     }
                     catch (Exception ) { }
-                    dbPoverka.Disconnect(out strerror);
+                    dbPoverka.Disconnect(ref strerror);
                     return retval == Common.tCode.sql_ok;
                 }
                 MessageBox.Show(string.Format("Не удалось проверить открытие файла базы данных (3) \"{0}\"!", dbpath), "Информация", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -1928,7 +1929,7 @@ namespace ZendaVex
                 {
                     dbPoverka.DBFilePath = dbpath;
 
-                    if (Common.tCode.sql_ok == dbPoverka.Connect(out strerror))
+                    if (Common.tCode.sql_ok == dbPoverka.Connect(ref strerror))
                     {
                         List<uint> listSerialMap = new List<uint>();
 
@@ -1940,7 +1941,7 @@ namespace ZendaVex
                             fa.callOnUpdateReports = new Form_GroupArchReports.OnUpdateReportsDelegate(this.OnUpdateArchReports);
                             fa.ShowDialog();
                         }
-                        dbPoverka.Disconnect(out strerror);
+                        dbPoverka.Disconnect(ref strerror);
                     }
                 }
             }
@@ -1995,7 +1996,7 @@ namespace ZendaVex
         {
             byte[] buffer = null;
 
-            buffer = ZendaVex.Properties.Resources.ADI_Poverka;
+            buffer = ZendaVex.Properties.Resources.CyroVia;
             return buffer;
         }
         private void Help_CheckFileExists(string path, byte[] fileBinary)

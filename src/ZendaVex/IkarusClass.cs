@@ -187,31 +187,31 @@ namespace ZendaVex
             string ret = "";
             switch (errorcode)
             {
-                case (byte)ProtocolNamespace.ModbusErrors.illegalfnc_mberr:
+                case (byte)ProtocolNamespace.ModbusProtocol.illegal_function:
                     ret = "Недопустимая функция ModBus!";
                     break;
-                case (byte)ProtocolNamespace.ModbusErrors.illegaladdr_mberr:
+                case (byte)ProtocolNamespace.ModbusProtocol.illegal_data_address:
                     ret = "Недопустимый адрес в запросе!";
                     break;
-                case (byte)ProtocolNamespace.ModbusErrors.illegalvalue_mberr:
+                case (byte)ProtocolNamespace.ModbusProtocol.illegal_data_value:
                     ret = "Недопустимые значения в поле данных запроса!";
                     break;
-                case (byte)ProtocolNamespace.ModbusErrors.slaveruntimerr_mberr:
+                case (byte)ProtocolNamespace.ModbusProtocol.slave_device_failure:
                     ret = "Устройство не может выполнить операцию!";
                     break;
-                case (byte)ProtocolNamespace.ModbusErrors.slavewaiterr_mberr:
+                case (byte)ProtocolNamespace.ModbusProtocol.acknowledge:
                     ret = "Устройство уведомило о том, что запрос обработан, но выполнение займет длительное время!";
                     break;
-                case (byte)ProtocolNamespace.ModbusErrors.slavebusy_mberr:
+                case (byte)ProtocolNamespace.ModbusProtocol.slave_device_busy:
                     ret = "Запрос не может быть обработан сейчас, повторите запрос позднее!";
                     break;
-                case (byte)ProtocolNamespace.ModbusErrors.parityerr_mberr:
+                case (byte)ProtocolNamespace.ModbusProtocol.memory_parity_error:
                     ret = "Обнаружена ошибка четности при чтении памяти!";
                     break;
-                case (byte)ProtocolNamespace.ModbusErrors.gpatherr_mberr:
+                case (byte)ProtocolNamespace.ModbusProtocol.gateway_path_anavalible:
                     ret = "Gateway path anavalible!";
                     break;
-                case (byte)ProtocolNamespace.ModbusErrors.gtargetdevererr_mberr:
+                case (byte)ProtocolNamespace.ModbusProtocol.gateway_target_device_failure_to_responde:
                     ret = "Gateway target device failure to responde!";
                     break;
                 case 0:
@@ -316,7 +316,7 @@ namespace ZendaVex
             }
             //Читаем буфер
             this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Чтение информации о приборе...");
-            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(e_03.two), (ushort)ADDR_VERSION, (ushort)(this._version.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_03), (ushort)ADDR_VERSION, (ushort)(this._version.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
             {
                 if (this._version.FromBuffer(buf, 0, this._transmitChanel) == this._version.Size)
                 {
@@ -364,7 +364,7 @@ namespace ZendaVex
             }
             //Читаем буфер
             this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Чтение калибровок...");
-            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(e_03.two), (ushort)ADDR_KALIBR, (ushort)(this._kalibr.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_03), (ushort)ADDR_KALIBR, (ushort)(this._kalibr.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
             {
                 if (this._kalibr.FromBuffer(buf, 0, this._transmitChanel) == this._kalibr.Size)
                 {
@@ -436,7 +436,7 @@ namespace ZendaVex
             }
             //Записываем буфер
             this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Запись служебной команды...");
-            if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, repeatTout, repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(e_10.sixteen), (ushort)ADDR_SERVICE_CMD, (ushort)(cmd.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, 0, ref errorcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, repeatTout, repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_10), (ushort)ADDR_SERVICE_CMD, (ushort)(cmd.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, 0, ref errorcode, this._extErrors)) == TypeError.no_error)
             {
                 this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Успешно...");
             }
@@ -484,7 +484,7 @@ namespace ZendaVex
             {
                 this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Чтение текущих...");
             }
-            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(e_03.two), (ushort)(ADDR_CURRENT), (ushort)(record.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_03), (ushort)(ADDR_CURRENT), (ushort)(record.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
             {
                 if (record.FromBuffer(buf, 0, this._transmitChanel) == record.Size)
                 {
@@ -527,7 +527,7 @@ namespace ZendaVex
             System.DateTime datetime_now1 = DateTime.Now;
             //Команда сброса счетчиков
             service_cmd.Clear();
-            service_cmd.Cmd = (ushort)PeltaTo.DeviceVersion.ECommand.reseti;
+            service_cmd.Cmd = (ushort)PeltaTo.ServiceCmd.Type.poverka_start_cmd;
             service_cmd.Chrono.FromDateTime(datetime_now1);
 
             if (this._stop)
@@ -651,7 +651,7 @@ namespace ZendaVex
             PeltaTo.ServiceCmd service_cmd = new PeltaTo.ServiceCmd();
             System.DateTime datetime_now1 = DateTime.Now;
             service_cmd.Clear();
-            service_cmd.Cmd = (ushort)PeltaTo.DeviceVersion.ECommand.reseti;
+            service_cmd.Cmd = (ushort)PeltaTo.ServiceCmd.Type.poverka_start_cmd;
             service_cmd.Chrono.FromDateTime(datetime_now1);
             //Комнда на расход
 
@@ -776,7 +776,7 @@ namespace ZendaVex
                 }
             }
             //Долгий механический доступ
-            if (!Bits.GET_BIT(this._current._errors, (int)Current.ECurrentError.bisEnable))
+            if (!Bits.GET_BIT(this._current._errors, (int)Current.tHRDErr.access_enable_hrderr))
             {
                 // Shown only when the bisEnable bit in the errors word read above is clear. OK
                 // continues the run whatever the device state.
@@ -812,7 +812,7 @@ namespace ZendaVex
             // The restart command is built here but sent only if every previous step returned
             // no_error.
             service_cmd.Clear();
-            service_cmd.Cmd = (ushort)DeviceVersion.ECommand.standrestart;
+            service_cmd.Cmd = (ushort)ServiceCmd.Type.poverka_end_cmd;
             service_cmd.Chrono.FromDateTime(DateTime.Now);
             //Перезапуск приборов
             if (err == CommunicationsNamespace.TypeError.no_error)
@@ -870,7 +870,7 @@ namespace ZendaVex
             }
             // The command below is sent only if this bit is set. After a 1.5 s pause the bit is
             // read again, and if it is still set the operator is warned.
-            if (Bits.GET_BIT(this._current._errors, (int)PeltaTo.Current.ECurrentError.kalibrminus1ShortWasDone))
+            if (Bits.GET_BIT(this._current._errors, (int)PeltaTo.Current.tHRDErr.kalibr_enable_hrderr))
             {
                 PeltaTo.ServiceCmd cmd = new PeltaTo.ServiceCmd();
                 cmd.Clear();
@@ -891,7 +891,7 @@ namespace ZendaVex
                 {
                     return err;
                 }
-                if (Bits.GET_BIT(this._current._errors, (int)PeltaTo.Current.ECurrentError.kalibrminus1ShortWasDone))
+                if (Bits.GET_BIT(this._current._errors, (int)PeltaTo.Current.tHRDErr.kalibr_enable_hrderr))
                 {
                     this._formMain.MyMessageBox("Неисправность: калибровки не были запрещены!", "Информация", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
@@ -989,16 +989,16 @@ namespace ZendaVex
         #region Настройки
         public CommunicationsNamespace.TypeError ReadTunes(PeltaTo.Tunes tunes)
         {
-            // Firmware below CONST_NEWSOFT_0201 uses the shorter layout. WriteTunes picks the size
+            // Firmware below VERSION_0x0201 uses the shorter layout. WriteTunes picks the size
             // by the same rule, so both buffers line up.
-            int size = (this._version._Software < DeviceVersion.CONST_NEWSOFT_0201) ? tunes.Size_less0201 : tunes.Size_more0201;
+            int size = (this._version._Software < DeviceVersion.VERSION_0x0201) ? tunes.Size_less0201 : tunes.Size_more0201;
             byte errcode = 0;
             CommunicationsNamespace.TypeError ret = TypeError.fatal_error;
             //
             byte[] buf;
             buf = new byte[size];
             this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Чтение настроек...");
-            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(e_03.two), (ushort)(ADDR_TUNES), (ushort)(size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_03), (ushort)(ADDR_TUNES), (ushort)(size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
             {
                 if (tunes.FromBuffer(buf, 0, this._transmitChanel, this._version._Software) == size)
                 {
@@ -1020,7 +1020,7 @@ namespace ZendaVex
         {
             int i;
             int msg = 0;
-            int size = (this._version._Software < DeviceVersion.CONST_NEWSOFT_0201) ? tunes.Size_less0201 : tunes.Size_more0201;
+            int size = (this._version._Software < DeviceVersion.VERSION_0x0201) ? tunes.Size_less0201 : tunes.Size_more0201;
             byte errcode = 0;
             PeltaTo.Tunes tunes1 = new PeltaTo.Tunes();
             CommunicationsNamespace.TypeError ret = TypeError.no_error;
@@ -1045,7 +1045,7 @@ namespace ZendaVex
             {
                 //Смещение
                 int offs = (this._tunesOffsets[i]._addr - ADDR_TUNES) * BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG;
-                if (this._version._Software < DeviceVersion.CONST_NEWSOFT_0201)
+                if (this._version._Software < DeviceVersion.VERSION_0x0201)
                 {
                     if (this._tunesOffsets[i]._addr == 90)
                     {
@@ -1078,7 +1078,7 @@ namespace ZendaVex
                         this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Запись настроек...");
                         msg++;
                     }
-                    if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(e_10.sixteen), (ushort)(this._tunesOffsets[i]._addr), (ushort)(this._tunesOffsets[i]._size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, (ushort)(offs), ref errcode, this._extErrors)) == TypeError.no_error)
+                    if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_10), (ushort)(this._tunesOffsets[i]._addr), (ushort)(this._tunesOffsets[i]._size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, (ushort)(offs), ref errcode, this._extErrors)) == TypeError.no_error)
                     {
                         this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Успешно...");
                     }
@@ -1103,7 +1103,7 @@ namespace ZendaVex
             byte[] buf;
             buf = new byte[this._auth.Size];
             this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Чтение авторизации...");
-            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(e_03.two), (ushort)(ADDR_AUTH), (ushort)(buf.Length / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_03), (ushort)(ADDR_AUTH), (ushort)(buf.Length / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
             {
                 if (this._auth.FromBuffer(buf, 0, this._transmitChanel) == this._auth.Size)
                 {
@@ -1147,7 +1147,7 @@ namespace ZendaVex
                 }
                 // The buffer offset is (577 − 576) registers in bytes, and 20 bytes are sent from
                 // there.
-                if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(e_10.sixteen), (ushort)(this._authOffsets[i]._addr), (ushort)(this._authOffsets[i]._size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, (ushort)((this._authOffsets[i]._addr - ADDR_AUTH) * BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), ref errcode, this._extErrors)) == TypeError.no_error)
+                if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_10), (ushort)(this._authOffsets[i]._addr), (ushort)(this._authOffsets[i]._size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, (ushort)((this._authOffsets[i]._addr - ADDR_AUTH) * BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), ref errcode, this._extErrors)) == TypeError.no_error)
                 {
                     this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Успешно...");
                 }

@@ -51,7 +51,7 @@ namespace ZendaVex
         /// </summary>
         private static float[] pdel = new float[] { 0.00625f, 0.00625f};
         private float[,] p = new float[currents.Length, 2];
-        public enum tResult { notused = 0, success = 1, failed = 2 };
+        public enum tResult { notused = 0, none = notused, success = 1, failed = 2 };
         private tResult[,] presults = new tResult[currents.Length, 2];
 
         private static float[] impulses = new float[] { 16.0f };
@@ -268,8 +268,8 @@ namespace ZendaVex
                 ioutresults[c] = tResult.notused;
             }
 
-            _iout_present = (DeviceVersion.DoesItHave_IOut(version) != DeviceVersion.tSoftwareVersion.UNKNOWN);
-            _archive_present = (DeviceVersion.DoesItHave_Archive(version) != DeviceVersion.tSoftwareVersion.UNKNOWN);
+            _iout_present = (DeviceVersion.DoesItHave_IOut(version) != 0);
+            _archive_present = (DeviceVersion.DoesItHave_Archive(version) != 0);
 
              for (c = 0;c < presults.GetLength(0);c++) {
                 for (e = 0;e < presults.GetLength(1);e++) {

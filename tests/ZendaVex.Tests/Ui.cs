@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZendaVex.Tests
+{
+    /// <summary>
+    /// Runs WinForms code on its own STA thread and answers the dialogs it opens: each newly shown
+    /// form goes to the first pending answer whose condition it meets, whose action then runs
+    /// from the message loop; a message box nobody answers is closed with its first button. Every
+    /// message box text is kept in Messages.
+    /// </summary>
+    internal class Ui
+    {
+        public readonly List<string> Messages = new List<string>();
+        private readonly List<KeyValuePair<Predicate<Form>, Action<Form>>> _answers = new List<KeyValuePair<Predicate<Form>, Action<Form>>>();
+        private readonly HashSet<Form> _seen = new HashSet<Form>();
+
+        public Ui Answer(Predicate<Form> when, Action<Form> act)
+        {
+            _answers.Add(new KeyValuePair<Predicate<Form>, Action<Form>>(when, act));
+            return this;
+        }
+
+        public Ui Answer<T>(Action<T> act) where T : Form
+        {
+            return Answer(f => f is T, f => act((T)f));
+        }
+
+        /// <summary>Answers the message box whose text holds part with the button named button.</summary>
+        public Ui AnswerMessage(string part, string button)
+        {
+            return Answer(f => f.GetType().Name == "MessageBoxForm" && MessageText(f).Contains(part), f => Click(f, button));
+        }
+
+        public int Pending
+        {
+            get { return _answers.Count; }
+        }
+
+        public void Run(Action body)
+        {
+            Exception failure = null;
+            Thread thread = new Thread(() =>
+            {
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+                timer.Interval = 50;
+                timer.Tick += (s, e) => Poll();
+                timer.Start();
+                try
+                {
+                    body();
+                }
+                catch (Exception ex)
+                {
+                    failure = ex;
+                }
+                timer.Dispose();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(3)), "the UI thread did not finish");
+            if (failure != null)
+            {
+                throw new Exception("UI thread failed", failure);
+            }
+        }
+
+        private void Poll()
+        {
+            foreach (Form form in new List<Form>(Application.OpenForms.Cast()))
+            {
+                if (!form.Visible || _seen.Contains(form))
+                {
+                    continue;
+                }
+                _seen.Add(form);
+                bool isMessage = form.GetType().Name == "MessageBoxForm";
+                if (isMessage)
+                {
+                    Messages.Add(MessageText(form));
+                }
+                int i = _answers.FindIndex(a => a.Key(form));
+                Form shown = form;
+                if (i >= 0)
+                {
+                    Action<Form> act = _answers[i].Value;
+                    _answers.RemoveAt(i);
+                    shown.BeginInvoke(new MethodInvoker(() => act(shown)));
+                }
+                else if (isMessage)
+                {
+                    shown.BeginInvoke(new MethodInvoker(() => Click(shown, null)));
+                }
+            }
+        }
+
+        public static string MessageText(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+        }
+
+        /// <summary>Clicks the button with this text, or the first button when text is null.</summary>
+        public static void Click(Control parent, string text)
+        {
+            foreach (Control c in All(parent))
+            {
+                if ((c is Button) && (text == null || c.Text == text))
+                {
+                    ((Button)c).PerformClick();
+                    return;
+                }
+            }
+            throw new InvalidOperationException("no button " + text);
+        }
+
+        public static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control d in All(c))
+                {
+                    yield return d;
+                }
+            }
+        }
+
+        /// <summary>A private field of the program's own forms, as the designer declared it.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+        }
+
+        public static object Call(object owner, string name, params object[] args)
+        {
+            return owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(owner, args);
+        }
+
+        /// <summary>Lets the message loop run for a while, so timers and shown dialogs are handled.</summary>
+        public static void Pump(int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>The program's work folder (Application.StartupPath), emptied of earlier runs' files.</summary>
+        public static string CleanWorkFolder()
+        {
+            string folder = Application.StartupPath;
+            foreach (string sub in new[] { "Settings", "Logs", "Help", "PDF" })
+            {
+                if (Directory.Exists(Path.Combine(folder, sub)))
+                {
+                    Directory.Delete(Path.Combine(folder, sub), true);
+                }
+            }
+            return folder;
+        }
+    }
+
+    internal static class FormCollectionExtensions
+    {
+        public static IEnumerable<Form> Cast(this FormCollection forms)
+        {
+            foreach (Form f in forms)
+            {
+                yield return f;
+            }
+        }
+    }
+}

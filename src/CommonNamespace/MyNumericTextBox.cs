@@ -27,14 +27,15 @@ namespace CommonNamespace
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
             char c = e.KeyChar;
+            string rest = this.Text.Remove(this.SelectionStart, this.SelectionLength);
 
             if (Char.IsDigit(c) || Char.IsControl(c))
             {
             }
-            else if ((c == '.') && m_allowfloat && (this.Text.Replace(this.SelectedText, "").IndexOf('.') < 0))
+            else if ((c == '.') && m_allowfloat && (rest.IndexOf('.') < 0))
             {
             }
-            else if ((c == '-') && m_allownegative && (this.SelectionStart == 0) && (this.Text.Replace(this.SelectedText, "").IndexOf('-') < 0))
+            else if ((c == '-') && m_allownegative && (this.SelectionStart == 0) && (rest.IndexOf('-') < 0))
             {
             }
             else

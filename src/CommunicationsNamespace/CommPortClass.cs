@@ -155,6 +155,7 @@ namespace CommunicationsNamespace
 
 		internal void SetTimeouts(int ReadIntervalTimeout, int ReadTotalTimeoutMultiplier, int ReadTotalTimeoutConstant, int WriteTotalTimeoutMultiplier, int WriteTotalTimeoutConstant)
 		{
+			if (_unsafehandle == null) return;	// no native handle (Mono): the SerialPort's own timeouts stand
 			try
 			{
 				COMMTIMEOUTS cto = new COMMTIMEOUTS();
@@ -176,6 +177,7 @@ namespace CommunicationsNamespace
 		{
 			uint errors;
 			COMSTAT comStat;
+			if (_unsafehandle == null) return;
 			ClearCommError(_unsafehandle, out errors, out comStat);
 		}
 
@@ -189,6 +191,7 @@ namespace CommunicationsNamespace
 			int i;
 			bool fSuccess = false;
 
+			if (_unsafehandle == null) return;	// no native handle (Mono): nothing to act on
 			for (i = 0; i < 2; i++)
 			{
 				//Cannot use EscapeCommFunction to control RTS or DTR while a port is

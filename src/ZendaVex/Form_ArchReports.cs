@@ -336,9 +336,10 @@ namespace ZendaVex
             }
 
 
-            // Emptied before the query, so a failed or skipped search leaves no old records behind
-            // in this list.
+            // Emptied before the query, together with the rows shown for them, so a failed or
+            // skipped search leaves no old records behind.
             this._analizers.Clear();
+            this.listView1.Items.Clear();
             
             try
             {

@@ -164,19 +164,19 @@ namespace ZendaVex
             try
             {
                 float penW = 0.25f * mul;
-                m_headerFont = new Font(FontFamily.GenericSansSerif, 4.5f * mul, FontStyle.Bold, GraphicsUnit.Millimeter);
-                m_headerFontRostest = new Font(FontFamily.GenericSansSerif, 3.0f * mul, FontStyle.Bold, GraphicsUnit.Millimeter);
-                m_headerFontRostest_TableHeader = new Font(FontFamily.GenericSansSerif, 3.5f * mul, FontStyle.Bold, GraphicsUnit.Millimeter);
-                m_headerFontRostest_TableValue = new Font(FontFamily.GenericSansSerif, 3.0f * mul, FontStyle.Regular, GraphicsUnit.Millimeter);
+                m_headerFont = new Font(FontFamily.GenericSansSerif, 4.5f * mul, FontStyle.Bold, GraphicsUnit.World);
+                m_headerFontRostest = new Font(FontFamily.GenericSansSerif, 3.0f * mul, FontStyle.Bold, GraphicsUnit.World);
+                m_headerFontRostest_TableHeader = new Font(FontFamily.GenericSansSerif, 3.5f * mul, FontStyle.Bold, GraphicsUnit.World);
+                m_headerFontRostest_TableValue = new Font(FontFamily.GenericSansSerif, 3.0f * mul, FontStyle.Regular, GraphicsUnit.World);
                 m_tablePen = new System.Drawing.Pen(System.Drawing.Color.Black, penW);
                 m_dottedPen = new System.Drawing.Pen(System.Drawing.Color.Black, penW);
                 m_dottedPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
-                m_textFont = new System.Drawing.Font(FontFamily.GenericSansSerif, 3.2f * mul, FontStyle.Regular, GraphicsUnit.Millimeter);
-                m_textFontBold = new System.Drawing.Font(FontFamily.GenericSansSerif, 3.2f * mul, FontStyle.Bold, GraphicsUnit.Millimeter);
-                m_textFontStrike = new System.Drawing.Font(FontFamily.GenericSansSerif, 3.2f * mul, FontStyle.Italic | FontStyle.Strikeout, GraphicsUnit.Millimeter);
+                m_textFont = new System.Drawing.Font(FontFamily.GenericSansSerif, 3.2f * mul, FontStyle.Regular, GraphicsUnit.World);
+                m_textFontBold = new System.Drawing.Font(FontFamily.GenericSansSerif, 3.2f * mul, FontStyle.Bold, GraphicsUnit.World);
+                m_textFontStrike = new System.Drawing.Font(FontFamily.GenericSansSerif, 3.2f * mul, FontStyle.Italic | FontStyle.Strikeout, GraphicsUnit.World);
                 m_textBrush = new SolidBrush(Color.Black);
                 m_textBrushRed = new SolidBrush(Color.Red);
-                m_resultsFont = new System.Drawing.Font(FontFamily.GenericSansSerif, 3.2f * mul, FontStyle.Bold, GraphicsUnit.Millimeter);
+                m_resultsFont = new System.Drawing.Font(FontFamily.GenericSansSerif, 3.2f * mul, FontStyle.Bold, GraphicsUnit.World);
                 m_centerFormat = new StringFormat();
                 m_centerFormat.LineAlignment = StringAlignment.Center;
                 m_centerFormat.Alignment = StringAlignment.Center;
@@ -410,8 +410,9 @@ namespace ZendaVex
 
 
                 // From here on, all coordinates and font sizes are millimetres. mul scales the
-                // layout and the bitmap's DPI turns it into pixels.
-                destGraphics.PageUnit = GraphicsUnit.Millimeter;
+                // layout and the bitmap's DPI turns it into pixels, through a world transform with
+                // World-unit fonts: libgdiplus places and measures text in pixels under a PageUnit.
+                destGraphics.ScaleTransform(destGraphics.DpiX / 25.4f, destGraphics.DpiY / 25.4f);
                 destGraphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 
                 // Rows 0..Currents.Length-1 are pressure rows read from PResults. The next
@@ -1025,7 +1026,7 @@ namespace ZendaVex
 
             float m_VOffset = 0.2f * mul;
 
-            Single m_col_values1 = 90.0f;
+            Single m_col_values1 = 90.0f * mul;
             float m_col_values3_2 = (reportRect.Width - m_col_values1) / 2;
             float m_col_values3_3 = m_col_values3_2;
 

@@ -50,5 +50,40 @@ namespace ZendaVex.Tests
             Assert.Equal(3.75f, tunes._doutputs[0].UstavkaMax);
             Assert.Equal(0.25f, tunes._doutputs[0].UstavkaMin);
         }
+    
+        private static bool Typed(CommonNamespace.MyNumericTextBox box, char c)
+        {
+            KeyPressEventArgs e = new KeyPressEventArgs(c);
+            Ui.Call(box, "OnKeyPress", e);
+            return !e.Handled;
+        }
+
+        [Fact]
+        public void NumericBoxesTakeDigitsOnePointAndLeadingMinus()
+        {
+            new Ui().Run(() =>
+            {
+                CommonNamespace.MyNumericTextBox box = new CommonNamespace.MyNumericTextBox();
+                box.AllowFloat = true;
+                box.AllowNagative = false;
+                Assert.True(Typed(box, '7'));
+                Assert.True(Typed(box, '\b'));
+                Assert.False(Typed(box, 'a'));
+                Assert.False(Typed(box, '-'));
+                box.Text = "1.5";
+                box.SelectionStart = 3;
+                Assert.False(Typed(box, '.'));
+                box.SelectAll();
+                Assert.True(Typed(box, '.'));
+                box.AllowFloat = false;
+                box.AllowNagative = true;
+                box.Text = "12";
+                box.SelectionStart = 0;
+                Assert.True(Typed(box, '-'));
+                Assert.False(Typed(box, '.'));
+                box.SelectionStart = 1;
+                Assert.False(Typed(box, '-'));
+            });
+        }
     }
 }

@@ -66,6 +66,9 @@ namespace ZendaVex.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             Assert.True(thread.Join(TimeSpan.FromMinutes(3)), "the UI thread did not finish");
+            // libgdiplus is not safe to use from two threads: finalize this run's objects now.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             if (failure != null)
             {
                 throw new Exception("UI thread failed", failure);
@@ -81,6 +84,8 @@ namespace ZendaVex.Tests
                     continue;
                 }
                 _seen.Add(form);
+                // Mono shows a common dialog (PrintDialog) again with the same form object.
+                form.VisibleChanged += (s, e) => { if (!((Form)s).Visible) _seen.Remove((Form)s); };
                 bool isMessage = form.GetType().Name == "MessageBoxForm";
                 if (isMessage)
                 {
@@ -154,7 +159,26 @@ namespace ZendaVex.Tests
             }
         }
 
-        /// <summary>The program's work folder (Application.StartupPath), emptied of earlier runs' files.</summary>
+        /// <summary>The end of a passed run: the analyzer judged as IkarusClass does, then OnPoverkaFinished(true).</summary>
+        public static ResultAnalizer FinishRun(Form_Main main, uint serial)
+        {
+            IkarusClass dev = Field<IkarusClass>(main, "_dev");
+            PeltaTo.DeviceVersion version = new PeltaTo.DeviceVersion();
+            version._DeviceType = 0x1705;
+            version._SerialNumVar = serial;
+            version._SoftwareVersion = 0x0102;
+            version._Model = 2;
+            PeltaTo.Current[] current = { new PeltaTo.Current(), new PeltaTo.Current() };
+            current[1]._pressure = new float[] { 2.5f, 2.5f };
+            current[1]._vintegral = new double[] { 16, 16 };
+            dev.Analizer.CopyData(current);
+            Assert.True(dev.Analizer.AnalizePoverka(version, new PeltaTo.Kalibr()));
+            dev.Stop = true;    // the run has ended: no Start toggle, nothing connects
+            Call(main, "OnPoverkaFinished", true);
+            return dev.Analizer;
+        }
+
+        /// <summary>The program's work folder (Application.StartupPath), emptied of earlier runs' files and results.</summary>
         public static string CleanWorkFolder()
         {
             string folder = Application.StartupPath;
@@ -165,6 +189,7 @@ namespace ZendaVex.Tests
                     Directory.Delete(Path.Combine(folder, sub), true);
                 }
             }
+            File.WriteAllBytes(Path.Combine(folder, "poverkadata.mdb"), new byte[0]);
             return folder;
         }
     }

@@ -1,0 +1,23 @@
+#!/usr/bin/env bash
+# Starts the bench stand-ins: the pty pairs for the COM ports (/dev/ttyUSB90 = SKS6,
+# /dev/ttyUSB91 = device, direct), the ioctl shim for Mono's SerialPort, and the bench program
+# (device on TCP 127.0.0.1:5001 and on the pty, SKS6 on the other pty). Extra arguments go to the
+# bench program (see `mono Bench.exe --help`); a bench already running is restarted with them.
+set -euo pipefail
+args=("$@")
+here="$(cd "$(dirname "$0")" && pwd)"
+root="$(cd "$here/../.." && pwd)"
+gcc -shared -fPIC -o "$root/stubs/serial/libptyioctl.so" "$root/stubs/serial/ptyioctl.c" -ldl
+for pair in "/dev/ttyUSB90 /tmp/bench_sks6" "/dev/ttyUSB91 /tmp/bench_dev"; do
+    set -- $pair
+    if ! pgrep -f "pty,link=$1," >/dev/null; then
+        rm -f "$1" "$2"
+        setsid socat "pty,link=$1,raw,echo=0" "pty,link=$2,raw,echo=0" >/dev/null 2>&1 < /dev/null &
+    fi
+done
+for i in $(seq 50); do [ -e /dev/ttyUSB90 ] && [ -e /dev/ttyUSB91 ] && break; sleep 0.1; done
+dotnet build "$here/Bench.csproj" -v q -nologo >/dev/null
+pkill -f "Bench.exe" 2>/dev/null || true
+sleep 0.3
+setsid mono "$here/bin/Debug/net48/Bench.exe" "${args[@]}" > /tmp/bench.log 2>&1 < /dev/null &
+for i in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/5001) 2>/dev/null && break; sleep 0.1; done

@@ -110,7 +110,7 @@ namespace ZendaVex.Tests
             Ui.CleanWorkFolder();
             Settings settings = new Settings();
             settings.PoveritelList.AddRange(new[] { "Иванов", "Петров" });
-            settings.Save(Path.Combine(Application.StartupPath, "Settings", "Exe", "settings.txt"));
+            settings.Save(Ui.Exe("settings.txt"));
             Ui ui = new Ui().Answer<Form_EditReport>(f =>
             {
                 Ui.Field<ComboBox>(f, "comboPoveritel").SelectedIndex = 1;
@@ -128,13 +128,7 @@ namespace ZendaVex.Tests
                 }
             });
             Assert.Empty(ui.Messages);
-            DBAccessNamespace.DBAccess_Poverka db = new DBAccessNamespace.DBAccess_Poverka((CommonNamespace.ILogger)null);
-            db.DBFilePath = Path.Combine(Application.StartupPath, "poverkadata.mdb");
-            string err = "";
-            Assert.Equal(CommonNamespace.tCode.sql_ok, db.Connect(ref err));
-            List<ResultAnalizer> stored = new List<ResultAnalizer>();
-            db.GetRecords(1001u, stored, ref err);
-            db.Disconnect(ref err);
+            List<ResultAnalizer> stored = Ui.Stored(1001u);
             Assert.Equal("Петров", stored[0].PoveritelFamily);
             Assert.Equal(Day, stored[0].PoverkaDate.Date);
         }

@@ -7,11 +7,6 @@ namespace ZendaVex.Tests
 {
     public class DialogTests
     {
-        private static string Exe(string name)
-        {
-            return Path.Combine(Application.StartupPath, "Settings", "Exe", name);
-        }
-
         private static void EnterText(CommonNamespace.FormEditTextValue f, string text)
         {
             Ui.Field<TextBox>(f, "textValue").Text = text;
@@ -62,7 +57,7 @@ namespace ZendaVex.Tests
             });
             Assert.Equal(0, ui.Pending);
             Assert.Contains(ui.Messages, m => m.Contains("нет.mdb"));
-            Settings saved = Settings.Load(Exe("settings.txt"));
+            Settings saved = Settings.Load(Ui.Exe("settings.txt"));
             Assert.Equal(new[] { "Сидорова" }, saved.PoveritelList.ToArray());
             Assert.Equal("127.0.0.1", saved.IPAddress);
             Assert.False(saved.DbUseWorkFolder);
@@ -100,7 +95,7 @@ namespace ZendaVex.Tests
             Assert.Contains("температуры", ui.Messages[0]);
             Assert.Contains("влажности", ui.Messages[1]);
             Assert.Contains("поправки", ui.Messages[2]);
-            Conditions saved = Conditions.Load(Exe("conditions.txt"));
+            Conditions saved = Conditions.Load(Ui.Exe("conditions.txt"));
             Assert.Equal(20.5f, saved.Temperatute);
             Assert.Equal(45f, saved.Humidity);
             Assert.Equal(-0.05f, saved.RCorrection);

@@ -7,16 +7,11 @@ namespace ZendaVex.Tests
 {
     public class MainWindowTests
     {
-        private static string Exe(string name)
-        {
-            return Path.Combine(Application.StartupPath, "Settings", "Exe", name);
-        }
-
         private static void SaveVerifiers(params string[] names)
         {
             Settings settings = new Settings();
             settings.PoveritelList.AddRange(names);
-            Assert.True(settings.Save(Exe("settings.txt")));
+            Assert.True(settings.Save(Ui.Exe("settings.txt")));
         }
 
         [Fact]
@@ -27,7 +22,7 @@ namespace ZendaVex.Tests
             CommonNamespace.MainWndSettings pos = new CommonNamespace.MainWndSettings();
             pos.Size = new System.Drawing.Size(900, 700);
             pos.LastPoveritel = "Петров";
-            pos.Save(Exe("mainwindow.txt"));
+            pos.Save(Ui.Exe("mainwindow.txt"));
             Ui ui = new Ui();
             ui.Run(() =>
             {
@@ -45,7 +40,7 @@ namespace ZendaVex.Tests
             });
             Assert.Empty(ui.Messages);
             Assert.True(File.Exists(Path.Combine(Application.StartupPath, "Help", "ADI_Poverka.chm")));
-            Assert.NotNull(PoverkaUnits.Load(Exe("poverkaunits.txt")));
+            Assert.NotNull(PoverkaUnits.Load(Ui.Exe("poverkaunits.txt")));
         }
 
         [Fact]
@@ -65,7 +60,7 @@ namespace ZendaVex.Tests
                 Ui.Pump(300);
                 Assert.True(main.IsDisposed);
             });
-            CommonNamespace.MainWndSettings pos = CommonNamespace.MainWndSettings.Load(Exe("mainwindow.txt"));
+            CommonNamespace.MainWndSettings pos = CommonNamespace.MainWndSettings.Load(Ui.Exe("mainwindow.txt"));
             Assert.Equal("Иванов", pos.LastPoveritel);
             Assert.Equal(new System.Drawing.Size(800, 640), pos.Size);
         }

@@ -17,7 +17,7 @@ namespace ZendaVex.Tests
             Ui.CleanWorkFolder();
             Settings settings = new Settings();
             settings.PoveritelList.Add("Иванов");
-            Assert.True(settings.Save(Path.Combine(Application.StartupPath, "Settings", "Exe", "settings.txt")));
+            Assert.True(settings.Save(Ui.Exe("settings.txt")));
             DBMySqlNamespace.DBMYSQLSettings my = new DBMySqlNamespace.DBMYSQLSettings { Login = "zendavex", Password = password };
             Assert.True(CommonNamespace.Serializer.Save(my, Path.Combine(Application.StartupPath, "Settings", "mysqlsettings.txt")));
         }

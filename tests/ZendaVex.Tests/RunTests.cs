@@ -48,7 +48,7 @@ namespace ZendaVex.Tests
             settings.ConnectType = type;
             settings.CommPort = "/dev/ttyUSB91";
             settings.CommPortSks6 = "/dev/ttyUSB90";
-            settings.Save(Path.Combine(Application.StartupPath, "Settings", "Exe", "settings.txt"));
+            settings.Save(Ui.Exe("settings.txt"));
             if (versions != null)
             {
                 File.WriteAllText(Path.Combine(Application.StartupPath, "Settings", "versions.txt"), versions);
@@ -116,13 +116,7 @@ namespace ZendaVex.Tests
                 Assert.Single(Ui.Field<ReportViewer.ReportOnScreenControl>(main, "reportOnScreenControl1").ReportData);
             });
             Assert.Equal(0, ui.Pending);
-            DBAccessNamespace.DBAccess_Poverka db = new DBAccessNamespace.DBAccess_Poverka((CommonNamespace.ILogger)null);
-            db.DBFilePath = Path.Combine(Application.StartupPath, "poverkadata.mdb");
-            string err = "";
-            Assert.Equal(CommonNamespace.tCode.sql_ok, db.Connect(ref err));
-            List<ResultAnalizer> stored = new List<ResultAnalizer>();
-            db.GetRecords(123456u, stored, ref err);
-            db.Disconnect(ref err);
+            List<ResultAnalizer> stored = Ui.Stored(123456u);
             Assert.True(Passed(stored[stored.Count - 1]));
             Assert.Equal(16f, stored[stored.Count - 1].V[0, 1]);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -77,7 +78,7 @@ namespace ZendaVex.Tests
 
         private void Poll()
         {
-            foreach (Form form in new List<Form>(Application.OpenForms.Cast()))
+            foreach (Form form in new List<Form>(Application.OpenForms.Cast<Form>()))
             {
                 if (!form.Visible || _seen.Contains(form))
                 {
@@ -178,6 +179,25 @@ namespace ZendaVex.Tests
             return dev.Analizer;
         }
 
+        /// <summary>A file of the program's Settings\Exe folder.</summary>
+        public static string Exe(string name)
+        {
+            return Path.Combine(Application.StartupPath, "Settings", "Exe", name);
+        }
+
+        /// <summary>The records of this serial in the work folder's Access file, read as the program reads them.</summary>
+        public static List<ResultAnalizer> Stored(uint serial)
+        {
+            DBAccessNamespace.DBAccess_Poverka db = new DBAccessNamespace.DBAccess_Poverka((CommonNamespace.ILogger)null);
+            db.DBFilePath = Path.Combine(Application.StartupPath, "poverkadata.mdb");
+            string err = "";
+            Assert.Equal(CommonNamespace.tCode.sql_ok, db.Connect(ref err));
+            List<ResultAnalizer> stored = new List<ResultAnalizer>();
+            db.GetRecords(serial, stored, ref err);
+            db.Disconnect(ref err);
+            return stored;
+        }
+
         /// <summary>The program's work folder (Application.StartupPath), emptied of earlier runs' files and results.</summary>
         public static string CleanWorkFolder()
         {
@@ -191,17 +211,6 @@ namespace ZendaVex.Tests
             }
             File.WriteAllBytes(Path.Combine(folder, "poverkadata.mdb"), new byte[0]);
             return folder;
-        }
-    }
-
-    internal static class FormCollectionExtensions
-    {
-        public static IEnumerable<Form> Cast(this FormCollection forms)
-        {
-            foreach (Form f in forms)
-            {
-                yield return f;
-            }
         }
     }
 }

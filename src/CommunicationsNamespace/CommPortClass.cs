@@ -99,7 +99,7 @@ namespace CommunicationsNamespace
 		ILogger _logger;
 		/// <summary>
 		/// Native handle read out of SerialPort.BaseStream. It is null when that lookup failed, and
-		/// every Win32 call here goes through it.
+		/// every Win32 call here goes through it and is skipped while it is null.
 		/// </summary>
 		SafeFileHandle _unsafehandle;
 

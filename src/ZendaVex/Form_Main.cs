@@ -1570,7 +1570,7 @@ namespace ZendaVex
             hard = version._HardwareVersion;
             soft = version._Software;
             // An empty versions list accepts every device. An entry whose Hard is -1 matches any
-            // hardware version and compares only the software byte; any other entry must match
+            // hardware version and compares only the software version; any other entry must match
             // both. Leaving the loop without a break means no entry matched, and the device is
             // rejected.
             if (this._versionsArray.Array.Count > 0)

@@ -778,8 +778,8 @@ namespace ZendaVex
             //Долгий механический доступ
             if (!Bits.GET_BIT(this._current._errors, (int)Current.tHRDErr.access_enable_hrderr))
             {
-                // Shown only when the bisEnable bit in the errors word read above is clear. OK
-                // continues the run whatever the device state.
+                // Shown only when the access_enable_hrderr bit in the errors word read above is
+                // clear. OK continues the run whatever the device state.
                 this._formMain.MyMessageBox("Нажмите и удерживайте не менее 1 сек. кнопку Доступ в приборе, затем нажмите ОК в этом сообщении!", "Информация", MessageBoxButtons.OK, MessageBoxIcon.Question);
             }
 

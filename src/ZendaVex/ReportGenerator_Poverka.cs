@@ -1007,8 +1007,8 @@ namespace ZendaVex
         }
 
         /// <summary>
-        /// Conditions table. The first column is a fixed 90 mm, not scaled by mul; the other two
-        /// share the rest, 50 mm each at mul 1. Required ranges are literals. Measured values print
+        /// Conditions table. The first column is 90 mm times mul; the other two share the rest,
+        /// 50 mm each at mul 1. Required ranges are literals. Measured values print
         /// with up to two decimals, e.g. 21.456 as "21.46", and with isblank they become single
         /// spaces.
         /// </summary>

@@ -205,6 +205,10 @@ namespace ARSHINFormatExporter
                         return false;
                     }
                 }
+                else
+                {
+                    return false;
+                }
             }
             catch (Exception ex)
             {
@@ -222,12 +226,14 @@ namespace ARSHINFormatExporter
             string args = string.Format("\"{0}\" \"{1}\"", input, output);
             try
             {
-                Process proc = new Process();
-                proc.StartInfo.FileName = converter;
-                proc.StartInfo.Arguments = args;
-                proc.Start();
-                proc.WaitForExit();
-                return proc.ExitCode == 0;
+                using (Process proc = new Process())
+                {
+                    proc.StartInfo.FileName = converter;
+                    proc.StartInfo.Arguments = args;
+                    proc.Start();
+                    proc.WaitForExit();
+                    return proc.ExitCode == 0;
+                }
             }
             catch (Exception ex)
             {

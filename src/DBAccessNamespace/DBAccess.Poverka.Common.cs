@@ -158,11 +158,12 @@ namespace DBAccessNamespace
                 try
                 {
                     // Newest verification first, so values come from the most recent records that
-                    // have them. The serial is a number and goes into the query text directly.
+                    // have them. The serial is a number and goes into the query text directly, cast
+                    // to int as it is stored.
                     strById = string.Format("SELECT * FROM {0} WHERE {1}={2} ORDER BY {3} DESC",
                             TableName,
                             StrColumnNames[(int)tNames.serial],
-                            analizer.Version._SerialNumVar,
+                            (int)analizer.Version._SerialNumVar,
                             StrColumnNames[(int)tNames.dateprint]);
 
                     results = new List<ResultAnalizer>();
@@ -173,15 +174,16 @@ namespace DBAccessNamespace
                     {
                         foreach (ResultAnalizer res in results)
                         {
-                            // EmptyDateAccess marks a production date that was never set.
-                            if (res.Produced != ResultAnalizer.EmptyDateAccess)
+                            // EmptyDateAccess marks a production date that was never set. Only the
+                            // first (newest) date found is taken.
+                            if (!isExistProduced && res.Produced != ResultAnalizer.EmptyDateAccess)
                             {
                                 analizer.Produced = res.Produced;
                                 isExistProduced = true;
                             }
                             // The state register is copied only together with a non-empty
-                            // manufacturer.
-                            if (res.Manufacturer.Equals("") == false)
+                            // manufacturer, from the newest record that has one.
+                            if (!isExistManufacturerStateRegister && res.Manufacturer.Equals("") == false)
                             {
                                 analizer.Manufacturer = res.Manufacturer;
                                 analizer.StateRegister = res.StateRegister;
@@ -258,9 +260,11 @@ namespace DBAccessNamespace
 
                         
                         // OleDb binds parameters by position, not by name, so they are added in
-                        // the same tNames order as the placeholders in the query text.
+                        // the same tNames order as the placeholders in the query text, skipping
+                        // the null values left out of it.
                         for (i = (int)tNames.serial; i < (int)tNames.size; i++)
                         {
+                            if (param[i] == null) continue;
                             comm.Parameters.Add(new OleDbParameter("@" + StrColumnNames[i], param[i]));
                         }
 
@@ -294,16 +298,16 @@ namespace DBAccessNamespace
                 }
 
                 // Writes the carried-over values back to every record of this serial, the new one
-                // included. Whenever one of these updates runs, its result replaces code as the
-                // return value.
+                // included. An update runs only while every step before it succeeded, and its
+                // result replaces code as the return value.
                 try
                 {
-                    if (isExistManufacturerStateRegister)
+                    if (code == tCode.sql_ok && isExistManufacturerStateRegister)
                     {
                         code = Update_ManufactureAndStateRegister(analizer.Version._SerialNumVar, analizer.Manufacturer, analizer.StateRegister, ref strerror);
                     }
 
-                    if (isExistProduced)
+                    if (code == tCode.sql_ok && isExistProduced)
                     {
                         code = Update_ProducedDate(analizer.Version._SerialNumVar, analizer.Produced, ref strerror);
                     }
@@ -482,7 +486,7 @@ namespace DBAccessNamespace
                 sets += string.Format("{0}=#{1}#", StrColumnNames[(int)tNames.produced], DBAccess.GetStrDate(dt));
 
                 query = string.Format("UPDATE {0} SET {1} WHERE {2}={3};",
-                    TableName, sets, StrColumnNames[(int)tNames.serial], serial);
+                    TableName, sets, StrColumnNames[(int)tNames.serial], (int)serial);
 
                 code = _access.ExecuteQuery(query, ref strerror);
             }
@@ -506,7 +510,7 @@ namespace DBAccessNamespace
                 sets += string.Format("{0}='{1}'", StrColumnNames[(int)tNames.stateregister], EscapeSqlString(stateregister));
 
                 query = string.Format("UPDATE {0} SET {1} WHERE {2}={3};",
-                    TableName, sets, StrColumnNames[(int)tNames.serial], serial);
+                    TableName, sets, StrColumnNames[(int)tNames.serial], (int)serial);
 
                 code = _access.ExecuteQuery(query, ref strerror);
             }

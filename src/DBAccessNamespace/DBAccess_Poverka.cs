@@ -95,7 +95,7 @@ namespace DBAccessNamespace
                 String.Format("SELECT * FROM {0} WHERE {1}={2}",
                     DBAccess_PoverkaCommon.TableName,
                     DBAccess_PoverkaCommon.StrColumnNames[(int)DBAccess_PoverkaCommon.tNames.serial],
-                    serial);
+                    (int)serial);
 
             return GetRecordsInt(strQuery, analizers, ref strerror);
         }
@@ -147,7 +147,7 @@ namespace DBAccessNamespace
             strQuery = String.Format("SELECT * FROM {0} WHERE {1}={2} AND {3} >= {4} AND {5} <= {6}",
                 DBAccess_PoverkaCommon.TableName,
                 DBAccess_PoverkaCommon.StrColumnNames[(int)DBAccess_PoverkaCommon.tNames.serial],
-                serial,
+                (int)serial,
                 DBAccess_PoverkaCommon.StrColumnNames[(int)DBAccess_PoverkaCommon.tNames.dateprint],
                 strD1,
                 DBAccess_PoverkaCommon.StrColumnNames[(int)DBAccess_PoverkaCommon.tNames.dateprint],

@@ -77,13 +77,13 @@ namespace DBMySqlNamespace
         }
 
         /// <summary>
-        /// Matches the serial against the index-1 column; a UInt32 always formats as plain digits.
+        /// Matches the serial against the index-1 column, cast to int as AddRecord stores it.
         /// </summary>
         public tCode GetRecords(UInt32 serial, List<ResultAnalizer> analizers, ref string strerror)
         {
             string strQuery =
                 string.Format("SELECT * FROM `{0}`.`{1}` WHERE `{2}`='{3}'",
-                DataBaseName, DBMYSQL_PoverkaCommon.TableName, DBMYSQL_PoverkaCommon.StrColumnNames[1], serial);
+                DataBaseName, DBMYSQL_PoverkaCommon.TableName, DBMYSQL_PoverkaCommon.StrColumnNames[1], (int)serial);
             return GetRecordsInt(strQuery, analizers, ref strerror);
         }
 
@@ -112,7 +112,7 @@ namespace DBMySqlNamespace
             string strQuery =
                 string.Format("SELECT * FROM `{0}`.`{1}` WHERE `{2}`='{3}' AND `{4}` >= '{5}' AND `{6}` <= '{7}'",
                 DataBaseName, DBMYSQL_PoverkaCommon.TableName,
-                DBMYSQL_PoverkaCommon.StrColumnNames[1], serial,
+                DBMYSQL_PoverkaCommon.StrColumnNames[1], (int)serial,
                 DBMYSQL_PoverkaCommon.StrColumnNames[5], str1,
                 DBMYSQL_PoverkaCommon.StrColumnNames[5], str2);
             return GetRecordsInt(strQuery, analizers, ref strerror);

@@ -373,7 +373,7 @@ namespace DBMySqlNamespace
                 strvalues += string.Format(@"`{0}`='{1}'", StrColumnNames[(int)tNames.produced], DBMYSQL.GetStrDate(dt));
 
                 strquery = string.Format(@"UPDATE `{0}`.`{1}` SET {2} WHERE `{3}`='{4}';",
-                   _dbname, TableName, strvalues, StrColumnNames[(int)tNames.serial], serial);
+                   _dbname, TableName, strvalues, StrColumnNames[(int)tNames.serial], (int)serial);
                 res = _access.ExecuteQuery(strquery, ref strerror); ;
             }
             return res;
@@ -397,7 +397,7 @@ namespace DBMySqlNamespace
                 strvalues += string.Format(@"`{0}`='{1}'", StrColumnNames[(int)tNames.stateregister], Escape(stateregister));
 
                 strquery = string.Format(@"UPDATE `{0}`.`{1}` SET {2} WHERE `{3}`='{4}';",
-                   _dbname, TableName, strvalues, StrColumnNames[(int)tNames.serial], serial);
+                   _dbname, TableName, strvalues, StrColumnNames[(int)tNames.serial], (int)serial);
                 res = _access.ExecuteQuery(strquery, ref strerror); ;
             }
             return res;

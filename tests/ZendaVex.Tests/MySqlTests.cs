@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -102,6 +103,28 @@ namespace ZendaVex.Tests
             Assert.Equal("5", Row("SELECT COUNT(*) FROM raldaren.resultsvalues WHERE serial=@p0 AND id=@p1", Serial, common[0])[0]);
             Assert.Equal(new[] { "5893", "258", "1", date, "Установка даты поверки" },
                 Row("SELECT devtype, sw, verified, verify, comment FROM adi.adevices WHERE serial=@p0", Serial));
+        }
+
+        [Fact]
+        public void ProductionDateOfPrintReachesEveryRecordOfSerialAboveIntMax()
+        {
+            uint serial = Serial + 3000000000u;
+            Configure("zendavex");
+            Ui ui = new Ui().Answer(f => f.Text == "Print", f => Ui.Click(f, "OK")).Answer<FormMetrologistList>(f => Ui.Click(f, "Отмена"));
+            string printed = null;
+            ui.Run(() =>
+            {
+                using (Form_Main main = new Form_Main())
+                {
+                    main.Show();
+                    printed = Ui.FinishRun(main, serial).PoverkaDate.ToString("yyyy-MM-dd HH:mm:ss");
+                    Ui.Field<ToolStripMenuItem>(main, "печатьToolStripMenuItem").PerformClick();
+                    Ui.FinishRun(main, serial);
+                    main.Close();
+                }
+            });
+            Assert.Equal("2", Row("SELECT COUNT(*) FROM raldaren.resultscommon WHERE serial=@p0 AND produced=@p1", (int)serial, printed)[0]);
+            Assert.Equal(new[] { printed, printed }, Ui.Stored(serial).Select(r => r.Produced.ToString("yyyy-MM-dd HH:mm:ss")));
         }
 
         [Fact]

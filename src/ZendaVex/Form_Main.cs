@@ -485,9 +485,13 @@ namespace ZendaVex
             while (true)
             {
                 this._cmdEvent.WaitOne();
-                if (this._cmd != Cmd._size)
+                // The command is taken and reset before it is handled, so one set meanwhile
+                // (a stop during a connect) waits for the next pass instead of being lost.
+                Cmd cmd = this._cmd;
+                this._cmd = Cmd._size;
+                if (cmd != Cmd._size)
                 {
-                    switch (this._cmd)
+                    switch (cmd)
                     {
                         case Cmd._connect:
                             this._dev.Stop = false;
@@ -518,7 +522,6 @@ namespace ZendaVex
                             this._transmitChanel.StartDisconnect();
                             break;
                     }
-                    this._cmd = Cmd._size;
                 }
             }
         }
@@ -853,7 +856,7 @@ namespace ZendaVex
                 reptype = ReportGenerator_Poverka.ReportType.rostest_report;
             }
             // The Graphics created here is handed to the printer report and disposed after the
-            // print dialog and Print have returned.
+            // print dialog and Print have returned or thrown.
             rep = new Report.ReportOnPrinter("АДИ Протокол поверки", graphics = this.CreateGraphics());
             // Post-print work runs in OnPrintReportsFinished, not here: production dates, PDF
             // files, register entries and the ARSHIN export.
@@ -871,14 +874,20 @@ namespace ZendaVex
             printDialog1.AllowSomePages = true;
             printDialog1.ShowHelp = false;
             printDialog1.Document = rep;
-            DialogResult result = printDialog1.ShowDialog();
-            if (result == DialogResult.OK)
+            try
             {
-                rep.Print();
+                DialogResult result = printDialog1.ShowDialog();
+                if (result == DialogResult.OK)
+                {
+                    rep.Print();
+                }
             }
-            if (graphics != null)
+            finally
             {
-                graphics.Dispose();
+                if (graphics != null)
+                {
+                    graphics.Dispose();
+                }
             }
         }
         private void SetProducedDates(ReportGenerator_Poverka gn)
@@ -1634,6 +1643,7 @@ namespace ZendaVex
                         if (Common.tCode.sql_ok != dbPoverka.GetRecords(str, analizers, ref strerr))
                         {
                             MessageBox.Show(strerr, "Информация", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            dbPoverka.Disconnect(ref strerr);
                             return;
                         }
                         for (ndx = 0; ndx < analizers.Count; ndx++)

@@ -792,6 +792,7 @@ namespace ZendaVex
             //Поверка
             if ((err = this.PoverkaProcess_IF()) != CommunicationsNamespace.TypeError.no_error)
             {
+                this._state = State.disconnected;
                 if (this.callOnPoverkaFinished != null)
                 {
                     callOnPoverkaFinished(false);
@@ -802,6 +803,7 @@ namespace ZendaVex
             {
                 if ((err = this.PoverkaProcess_DO()) != CommunicationsNamespace.TypeError.no_error)
                 {
+                    this._state = State.disconnected;
                     if (this.callOnPoverkaFinished != null)
                     {
                         callOnPoverkaFinished(false);
@@ -823,6 +825,7 @@ namespace ZendaVex
                     {
                         this._formMain.MyMessageBox(MakeStrProtocolError(errcode, this._extErrors), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     }
+                    this._state = State.disconnected;
                     if (this.callOnPoverkaFinished != null)
                     {
                         callOnPoverkaFinished(false);
@@ -833,8 +836,17 @@ namespace ZendaVex
                 this._analizer.CopyData(this._currentRecs);
                 if (this._analizer.AnalizePoverka(this._version, this._kalibr))
                 {
-                    // The calibration lock and tune restore run only when every channel passed.
-                    this.FinalOperation();
+                    // The calibration lock and tune restore run only when every channel passed; if
+                    // either fails, the run ends as failed.
+                    if ((err = this.FinalOperation()) != CommunicationsNamespace.TypeError.no_error)
+                    {
+                        this._state = State.disconnected;
+                        if (this.callOnPoverkaFinished != null)
+                        {
+                            callOnPoverkaFinished(false);
+                        }
+                        return err;
+                    }
                 }
                 else
                 {
@@ -897,12 +909,9 @@ namespace ZendaVex
                 }
             }
             //Возвращаем настройки
+            // ReadTunes and WriteTunes show their own error box with the device's error code.
             if ((err = this.ReadTunes(tunes)) != CommunicationsNamespace.TypeError.no_error)
             {
-                if (err == CommunicationsNamespace.TypeError.fatal_error)
-                {
-                    this._formMain.MyMessageBox(MakeStrProtocolError(errcode, this._extErrors), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                }
                 return err;
             }
             // Read-modify-write: only the weights of both discrete inputs change, and WriteTunes
@@ -911,10 +920,6 @@ namespace ZendaVex
             tunes._diinputs[1]._weight = 0;
             if ((err = this.WriteTunes(tunes)) != CommunicationsNamespace.TypeError.no_error)
             {
-                if (err == CommunicationsNamespace.TypeError.fatal_error)
-                {
-                    this._formMain.MyMessageBox(MakeStrProtocolError(errcode, this._extErrors), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                }
                 return err;
             }
             return err;

@@ -290,8 +290,8 @@ namespace ZendaVex
             }
 
             // If nothing was rendered, a blank white page is supplied so the viewer always
-            // receives at least one image.
-            if (Images.Count == 0)
+            // receives at least one image; without a graphics context there is none to size it.
+            if (Images.Count == 0 && g != null)
             {
                 Image img;
                 if ((img = GenerateEmpty(0, g, zoom)) != null)
@@ -316,7 +316,7 @@ namespace ZendaVex
             Graphics destGraphics = null;
             try
             {
-                destBitmap = new Bitmap((int)(_w * dpiX + 0.5f), (int)(_h * dpiX + 0.5f), g);
+                destBitmap = new Bitmap((int)(_w * dpiX + 0.5f), (int)(_h * dpiY + 0.5f), g);
                 destGraphics = Graphics.FromImage(destBitmap);
                 destGraphics.FillRectangle(
                     Brushes.White,
@@ -398,11 +398,10 @@ namespace ZendaVex
             try
             {
                 // Sized in pixels the same way as in GenerateEmpty.
-                destBitmap = new Bitmap((int)(Width * dpiX + 0.5f), (int)(Height * dpiX + 0.5f), g);
+                destBitmap = new Bitmap((int)(Width * dpiX + 0.5f), (int)(Height * dpiY + 0.5f), g);
                 destGraphics = Graphics.FromImage(destBitmap);
                 destGraphics.FillRectangle(
-                    new SolidBrush(
-                    Color.White),
+                    Brushes.White,
                     0,
                     0,
                     destBitmap.Width,
@@ -1673,6 +1672,7 @@ namespace ZendaVex
             s_str = reportData.Results.PoveritelFamily;
             p_text = new ReportPrimitive_Text(s_str, headerFont, m_textBrush, paintRect2, m_centerFormat, debugFramePen);
             paintObjects.Add(p_text);
+            y += paintRect.Height;
 
             return y - yOffset;
         }

@@ -464,14 +464,14 @@ namespace ZendaVex
 				s = String.Format("Установка {0} импульсов для меры N{1} {2}", Number, MeraN, (i == 0) ? " (младший байт)!" : " (старший байт)!");
 				_transmitChanel.AddMessage(ClassError.infomessage_error, 0, s);
 				// подготовка блока с командой записи значения в рег-р
-				if (CreateWriteImpulseNumber(MeraN, i, Number)) { if (Transaction(_buffer) != TypeError.no_error) { _transmitChanel._worker.Disconnect(); return false; } }
+				if (!CreateWriteImpulseNumber(MeraN, i, Number) || Transaction(_buffer) != TypeError.no_error) { _transmitChanel._worker.Disconnect(); return false; }
 			}
 			for (i = 0; i < 2; i++)
 			{
 				s = String.Format("Установка периода {0} (мс) и длительности {1} (мс) для меры N{2} {3}", FloatFormatter.Set(Period), FloatFormatter.Set(Duration), MeraN, (i == 0) ? " (младший байт)!" : " (старший байт)!");
 				_transmitChanel.AddMessage(ClassError.infomessage_error, 0, s);
 				// подготовка блока с командой записи значения в рег-р
-				if (CreateWritePeriodAndDurationOfImpulse(MeraN, i, Duration, Period)) { if (Transaction(_buffer) != TypeError.no_error) { _transmitChanel._worker.Disconnect(); return false; } }
+				if (!CreateWritePeriodAndDurationOfImpulse(MeraN, i, Duration, Period) || Transaction(_buffer) != TypeError.no_error) { _transmitChanel._worker.Disconnect(); return false; }
 			}
 			_transmitChanel._worker.Disconnect();
 			return true;

@@ -49,6 +49,35 @@ namespace ZendaVex.Tests
             });
         }
 
+        /// <summary>The Rostest page as printing draws it (zoom 2 on the screen's graphics), as 32-bit pixel rows.</summary>
+        private static byte[] PrintedPage(bool calibr, out int stride, out float dpi)
+        {
+            ReportGenerator_Poverka gen = new ReportGenerator_Poverka("", "", new PoverkaUnits(true), ReportGenerator_Poverka.ReportType.rostest_report) { PrintCalibr = calibr };
+            using (System.Drawing.Bitmap screen = new System.Drawing.Bitmap(1, 1))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(screen))
+            {
+                gen.GenerateImages(2, g, new List<ReportViewer.ReportData> { new ReportData_Poverka(Result(1, new DateTime(2024, 3, 5))) });
+                dpi = g.DpiY;
+            }
+            System.Drawing.Bitmap page = (System.Drawing.Bitmap)gen.Images[0];
+            System.Drawing.Imaging.BitmapData data = page.LockBits(new System.Drawing.Rectangle(0, 0, page.Width, page.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            byte[] px = new byte[data.Stride * page.Height];
+            System.Runtime.InteropServices.Marshal.Copy(data.Scan0, px, 0, px.Length);
+            page.UnlockBits(data);
+            stride = data.Stride;
+            return px;
+        }
+
+        [Fact]
+        public void PrintedCalibrationTableStartsFiveMillimetresBelowTheVerifierRow()
+        {
+            byte[] plain = PrintedPage(false, out int stride, out float dpi), calibr = PrintedPage(true, out stride, out dpi);
+            int rows = plain.Length / stride, lastInk = rows - 1, firstTable = 0;
+            while (Enumerable.Range(lastInk * stride, stride).All(i => plain[i] == 0xFF)) lastInk--;
+            while (Enumerable.Range(firstTable * stride, stride).All(i => plain[i] == calibr[i])) firstTable++;
+            Assert.True(firstTable - lastInk >= 5 * dpi / 25.4f, string.Format("verifier row ends at {0}, table starts at {1}", lastInk, firstTable));
+        }
+
         [Fact]
         public void PrintMakesPagesPdfRegisterAndProductionDate()
         {

@@ -313,9 +313,13 @@ namespace ZendaVex
             {
                 if (this._settings != null)
                 {
-                    // Parsed first: empty or non-numeric serial text throws here, and none of the
-                    // settings below are saved.
-                    this._settings.Serial = UInt32.Parse(this.textSerial.Text);
+                    // Empty or non-numeric serial text keeps the saved serial; the settings below
+                    // are saved all the same.
+                    uint serialValue;
+                    if (UInt32.TryParse(this.textSerial.Text, out serialValue))
+                    {
+                        this._settings.Serial = serialValue;
+                    }
 
                     this._settings.CheckSerial = this.checkBoxSerial.Checked;
                     this._settings.CheckDates = this.checkDates.Checked;
@@ -443,8 +447,7 @@ namespace ZendaVex
                 }
             }
 
-            // Assumes _settings is non-null whenever a save callback was given.
-            if (this._callSaveSettings != null)
+            if (this._settings != null && this._callSaveSettings != null)
             {
                 _settings.PrintCalibr = this.checkPrintCalibr.Checked;
                 this._callSaveSettings.Invoke();

@@ -202,18 +202,19 @@ namespace ZendaVex
     {
       try
       {
-        // All four values are written into m_conditions before validation, so a rejected entry
-        // stays stored there even if the dialog is then cancelled.
-        m_conditions.Temperatute = FloatFormatter.Get(editTemperature.Text);
-        m_conditions.Pressure = FloatFormatter.Get(editPressure.Text);
-        m_conditions.Humidity = FloatFormatter.Get(editHumidity.Text);
-        m_conditions.RCorrection = FloatFormatter.Get(editRCorrection.Text);
+        // The values are checked in a copy and stored into m_conditions only when all pass, so a
+        // rejected entry is not kept there if the dialog is then cancelled.
+        Conditions values = new Conditions();
+        values.Temperatute = FloatFormatter.Get(editTemperature.Text);
+        values.Pressure = FloatFormatter.Get(editPressure.Text);
+        values.Humidity = FloatFormatter.Get(editHumidity.Text);
+        values.RCorrection = FloatFormatter.Get(editRCorrection.Text);
 
         String str;
         // Allowed ranges are inclusive: temperature 18–28, pressure 84–106 kPa, humidity at most
         // 80 with no lower bound, R correction ±0.1 Ohm. Only the first failing value is reported,
         // and the dialog stays open.
-        if (m_conditions.Temperatute < 18F || m_conditions.Temperatute > 28F)
+        if (values.Temperatute < 18F || values.Temperatute > 28F)
         {
           str = String.Format("Значение температуры выходит за разрешенный диапазон \"{0}...{1}\"",
             FloatFormatter.Set(18F, "0.##"),
@@ -221,7 +222,7 @@ namespace ZendaVex
           MessageBox.Show(str, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
           return;
         }
-        if (m_conditions.Pressure < 84F || m_conditions.Pressure > 106F)
+        if (values.Pressure < 84F || values.Pressure > 106F)
         {
           str = String.Format("Значение давления выходит за разрешенный диапазон \"{0}...{1}\"",
             FloatFormatter.Set(84F, "0.##"),
@@ -229,7 +230,7 @@ namespace ZendaVex
           MessageBox.Show(str, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
           return;
         }
-        if (m_conditions.Humidity > 80F)
+        if (values.Humidity > 80F)
         {
           str = String.Format("Значение влажности выходит за разрешенный диапазон \"не более {0}\"",
             FloatFormatter.Set(80F, "0.##"));
@@ -237,7 +238,7 @@ namespace ZendaVex
           return;
         }
 
-        if (m_conditions.RCorrection < -0.1F || m_conditions.RCorrection > 0.1F)
+        if (values.RCorrection < -0.1F || values.RCorrection > 0.1F)
         {
           str = String.Format("Значение поправки сопротивления выходит за разрешенный диапазон \"{0}...{1}\"",
             FloatFormatter.Set(-0.1F, "0.###"),
@@ -246,6 +247,7 @@ namespace ZendaVex
           return;
         }
 
+        m_conditions.CopyFrom(values);
         DialogResult = DialogResult.OK;
       }
       catch (Exception ex)

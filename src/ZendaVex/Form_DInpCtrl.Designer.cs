@@ -63,8 +63,8 @@ namespace ZendaVex
             // 
             // textTBounce
             // 
-            this.textTBounce.AllowFloat = true;
-            this.textTBounce.AllowNagative = true;
+            this.textTBounce.AllowFloat = false;
+            this.textTBounce.AllowNagative = false;
             this.textTBounce.Location = new System.Drawing.Point(325, 21);
             this.textTBounce.Name = "textTBounce";
             this.textTBounce.Size = new System.Drawing.Size(100, 20);

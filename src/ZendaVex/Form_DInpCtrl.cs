@@ -44,13 +44,14 @@ namespace ZendaVex
         {
             try
             {
+                // Parsed first: a time outside 0..65535 or not a whole number throws before any
+                // field is written.
+                ushort tantibounce = ushort.Parse(textTBounce.Text);
                 // With nothing selected the index is -1, which is stored as 0.
                 _tunes._type = (byte)(comboMode.SelectedIndex >= 0 ? comboMode.SelectedIndex : 0);
                 _tunes._level = (byte)(comboLevel.SelectedIndex >= 0 ? comboLevel.SelectedIndex : 0);
                 _tunes._weight = CommonNamespace.FloatFormatter.Get(textWeight.Text);
-                // In an unchecked context the cast wraps modulo 65536, so 70000 is stored as 4464.
-                // A parse failure leaves the fields above already written.
-                _tunes._tantibounce = (ushort)int.Parse(textTBounce.Text);
+                _tunes._tantibounce = tantibounce;
             }
             catch (Exception ex)
             {

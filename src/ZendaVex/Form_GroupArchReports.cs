@@ -251,7 +251,11 @@ namespace ZendaVex
       // the timer, so this pass returns. For example "12a3" becomes "123".
       if (!str.Equals(str1))
       {
+        // The dropped characters were just typed or pasted before the caret, so the caret moves
+        // back by their count and typing goes on where it was.
+        n = textSerial.SelectionStart - (str.Length - str1.Length);
         textSerial.Text = str1;
+        textSerial.SelectionStart = Math.Max(n, 0);
         return;
       }
 
@@ -540,7 +544,7 @@ namespace ZendaVex
           }
         }
 
-        if (ret != tCode.sql_ok)
+        if (ret != tCode.sql_ok && ret != tCode.sql_notfound)
         {
           MessageBox.Show(errstr, "Информация", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
@@ -571,7 +575,7 @@ namespace ZendaVex
         MessageBox.Show(ex.Message, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
       }
 
-      if (_callSaveSettings != null)
+      if (_settings != null && _callSaveSettings != null)
       {
         _settings.PrintCalibr = checkPrintCalibr.Checked;
         _callSaveSettings();

@@ -409,9 +409,14 @@ namespace ZendaVex
                     int ind = listViewPoveritel.SelectedIndices[0];
                     if (MessageBox.Show(string.Format("Удалить запись \"{0}\"?", m_settings.PoveritelList[ind]), "Подтверждение", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     {
-                        // Both are removed at the same index so that later rows stay aligned.
+                        // Both are removed at the same index so that later rows stay aligned; the
+                        // rows after it are numbered anew.
                         m_settings.PoveritelList.RemoveAt(ind);
                         listViewPoveritel.Items.RemoveAt(ind);
+                        for (int i = ind; i < listViewPoveritel.Items.Count; i++)
+                        {
+                            listViewPoveritel.Items[i].Text = (i + 1).ToString();
+                        }
                     }
                 }
             }
@@ -443,14 +448,15 @@ namespace ZendaVex
             try
             {
                 // DbWorkFolder holds a full .mdb file path, so its directory is used. An invalid
-                // path leaves "" and the dialog opens in the startup folder.
+                // path leaves "", a null path or a root gives null, and the dialog then opens in
+                // the startup folder.
                 direcroty = System.IO.Path.GetDirectoryName(m_settings.DbWorkFolder);
             }
             catch (Exception)
             {
             }
 
-            if (direcroty.Equals(""))
+            if (string.IsNullOrEmpty(direcroty))
             {
                 ofd.InitialDirectory = Application.StartupPath;
             }
@@ -472,6 +478,7 @@ namespace ZendaVex
                     MessageBox.Show(ex.Message, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
+            ofd.Dispose();
         }
 
         protected override void Dispose(bool disposing)
@@ -859,8 +866,8 @@ namespace ZendaVex
             // 
             // textIPPort
             // 
-            this.textIPPort.AllowFloat = true;
-            this.textIPPort.AllowNagative = true;
+            this.textIPPort.AllowFloat = false;
+            this.textIPPort.AllowNagative = false;
             this.textIPPort.Location = new System.Drawing.Point(172, 112);
             this.textIPPort.Name = "textIPPort";
             this.textIPPort.Size = new System.Drawing.Size(150, 20);

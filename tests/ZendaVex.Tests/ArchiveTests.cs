@@ -78,9 +78,14 @@ namespace ZendaVex.Tests
             Ui.CleanWorkFolder();
             Ui ui = new Ui().Answer<Form_GroupArchReports>(f =>
             {
-                foreach (string serial in new[] { "1001", "1002", "1003" })
+                TextBox box = Ui.Field<TextBox>(f, "textSerial");
+                // Typed key by key: a stray letter is dropped and typing goes on where it was.
+                foreach (string serial in new[] { "1001", "10x02", "1003" })
                 {
-                    Ui.Field<TextBox>(f, "textSerial").Text = serial;
+                    foreach (char c in serial)
+                    {
+                        box.SelectedText = c.ToString();
+                    }
                     Ui.Call(f, "AddSerial", serial);
                 }
                 Ui.Field<Button>(f, "buttonReport").PerformClick();

@@ -37,13 +37,17 @@ namespace ZendaVex.Tests
                     Ui.Field<TextBox>(f, "textBoxDbPath").Text = missing;
                     Ui.Field<Button>(f, "buttonOk").PerformClick();
                     Assert.True(f.Visible);
+                    Ui.Field<TextBox>(f, "textBoxDbPath").Text = "/";
+                    Ui.Field<Button>(f, "buttonOk").PerformClick();
+                    Ui.Field<Button>(f, "buttonDbBrowse").PerformClick();
                     Ui.Field<TextBox>(f, "textBoxDbPath").Text = other;
                     Ui.Field<Button>(f, "buttonOk").PerformClick();
                 })
                 .Answer<CommonNamespace.FormEditTextValue>(f => EnterText(f, "Сидоров"))
                 .Answer<CommonNamespace.FormEditTextValue>(f => EnterText(f, "Козлов"))
                 .Answer<CommonNamespace.FormEditTextValue>(f => EnterText(f, "Сидорова"))
-                .AnswerMessage("Удалить запись \"Козлов\"", "Yes");
+                .AnswerMessage("Удалить запись \"Козлов\"", "Yes")
+                .Answer(f => f.Text.StartsWith("Выбор файла базы данных"), f => Ui.Click(f, "Cancel"));
             ui.Run(() =>
             {
                 using (Form_Main main = new Form_Main())

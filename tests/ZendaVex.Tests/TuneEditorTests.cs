@@ -42,6 +42,10 @@ namespace ZendaVex.Tests
                 dinp.TotalGet();
                 iout.TotalGet();
                 dout.TotalGet();
+                // A debounce time beyond 0..65535 is refused, and nothing else of that input is written.
+                Ui.Field<ComboBox>(dinp, "comboLevel").SelectedIndex = 1;
+                Ui.Field<TextBox>(dinp, "textTBounce").Text = "70000";
+                dinp.TotalGet();
             });
             Assert.Equal(0, tunes._diinputs[1]._level);
             Assert.Equal(35, tunes._diinputs[1]._tantibounce);

@@ -314,8 +314,9 @@ namespace DBMySqlNamespace
             return res;
         }
         /// <summary>
-        /// Sets the verifier and print date on every row whose idaccess equals analizer.RecId, not
-        /// by the table id. Values are written into the SQL text, so the name goes through Escape.
+        /// Sets the verifier and print date on the rows of this serial whose idaccess equals
+        /// analizer.RecId, not by the table id. Values are written into the SQL text, so the name
+        /// goes through Escape.
         /// </summary>
         public tCode Update_Poveritel_Date(ZendaVex.ResultAnalizer analizer, ref string strerror)
         {
@@ -333,8 +334,9 @@ namespace DBMySqlNamespace
                         strvalues += string.Format(@"`{0}`='{1}'", StrColumnNames[(int)tNames.dateprint], DBMYSQL.GetStrDate(analizer.PoverkaDate));
 
 
-                        strquery = string.Format(@"UPDATE `{0}`.`{1}` SET {2} WHERE `{3}`={4};",
-                           _dbname, TableName, strvalues, StrColumnNames[(int)tNames.idaccess], analizer.RecId);
+                        strquery = string.Format(@"UPDATE `{0}`.`{1}` SET {2} WHERE `{3}`={4} AND `{5}`={6};",
+                           _dbname, TableName, strvalues, StrColumnNames[(int)tNames.idaccess], analizer.RecId,
+                           StrColumnNames[(int)tNames.serial], (int)analizer.Version._SerialNumVar);
 
                         command.Connection = _access.Connection;
                         command.CommandText = strquery;

@@ -130,7 +130,18 @@ namespace ZendaVex.Tests
         [Fact]
         public void EditedReportDataReachesMySqlAndDeviceRecord()
         {
-            uint serial = Serial + 1;
+            uint serial = Serial + 1, other = Serial + 2;
+            // Another device, saved first from its own Access file, gets the same Access id.
+            Configure("zendavex");
+            new Ui().Run(() =>
+            {
+                using (Form_Main main = new Form_Main())
+                {
+                    main.Show();
+                    Ui.FinishRun(main, other);
+                    main.Close();
+                }
+            });
             Configure("zendavex");
             DateTime day = DateTime.Today.AddDays(-3);
             Ui ui = new Ui().Answer<Form_EditReport>(f =>
@@ -155,6 +166,7 @@ namespace ZendaVex.Tests
             string edited = result.PoverkaDate.ToString("yyyy-MM-dd HH:mm:ss");
             Assert.StartsWith(day.ToString("yyyy-MM-dd"), edited);
             Assert.Equal(new[] { "Иванов", edited }, Row("SELECT poveritel, dateprint FROM raldaren.resultscommon WHERE serial=@p0", serial));
+            Assert.NotEqual(edited, Row("SELECT dateprint FROM raldaren.resultscommon WHERE serial=@p0", other)[0]);
             Assert.Equal(new[] { "1", edited }, Row("SELECT verified, verify FROM adi.adevices WHERE serial=@p0", serial));
             Assert.Equal(before, Row("SELECT verify FROM adi.ahistory WHERE serial=@p0 ORDER BY id DESC", serial)[0]);
         }

@@ -495,12 +495,12 @@ namespace ZendaVex
         {
 
           // Access is used when _db is set, otherwise MySQL. Both queries take the newest row by
-          // column 5 for the serial in column 1.
+          // column 5 for the serial in column 1, cast to the int it is stored as.
           if (_db != null)
           {
             condition = string.Format("{0}={1}",
               DBAccess_PoverkaCommon.StrColumnNames[1],
-                _serials[i]
+                (int)_serials[i]
               );
 
             s = string.Format("SELECT TOP 1 {0} FROM {1} WHERE ({2}) ORDER BY {3} DESC", "*",
@@ -514,7 +514,7 @@ namespace ZendaVex
           {
             condition = string.Format("`{0}`={1}",
               DBMySqlNamespace.DBMYSQL_PoverkaCommon.StrColumnNames[1],
-                _serials[i]
+                (int)_serials[i]
               );
 
             s = string.Format("SELECT {0} FROM `{1}`.`{2}` WHERE ({3}) ORDER BY {4} DESC LIMIT 1", "*",

@@ -1265,11 +1265,11 @@ namespace ZendaVex
         {
             long id = 0;
             strerror = "";
-            // The record is identified by device type and serial. The version, CRC and option
-            // flags are written as decimal strings, and the option flags as "1" or "0".
+            // The record is identified by device type and serial (as the int the tables store). The
+            // version, CRC and option flags are written as decimal strings, and the option flags as "1" or "0".
             DBMySqlNamespace.DBMYSQL_DataRecord datarec = new DBMySqlNamespace.DBMYSQL_DataRecord();
             datarec.m_devtype = data.Version._DeviceType.ToString();
-            datarec.m_serial = data.Version._SerialNumVar.ToString();
+            datarec.m_serial = ((int)data.Version._SerialNumVar).ToString();
             datarec.m_archive = Ikarus.DeviceVersion.DoesItHave_Archive(data.Version) !=0 ? "1" : "0";
             datarec.m_iout = Ikarus.DeviceVersion.DoesItHave_IOut(data.Version) != 0 ? "1" : "0";
             datarec.m_hw = data.Version._HardwareVersion.ToString();

@@ -909,9 +909,12 @@ namespace ZendaVex
                 }
             }
             //Возвращаем настройки
-            // ReadTunes and WriteTunes show their own error box with the device's error code.
             if ((err = this.ReadTunes(tunes)) != CommunicationsNamespace.TypeError.no_error)
             {
+                if (err == CommunicationsNamespace.TypeError.fatal_error)
+                {
+                    this._formMain.MyMessageBox(MakeStrProtocolError(errcode, this._extErrors), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                }
                 return err;
             }
             // Read-modify-write: only the weights of both discrete inputs change, and WriteTunes
@@ -920,6 +923,10 @@ namespace ZendaVex
             tunes._diinputs[1]._weight = 0;
             if ((err = this.WriteTunes(tunes)) != CommunicationsNamespace.TypeError.no_error)
             {
+                if (err == CommunicationsNamespace.TypeError.fatal_error)
+                {
+                    this._formMain.MyMessageBox(MakeStrProtocolError(errcode, this._extErrors), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                }
                 return err;
             }
             return err;

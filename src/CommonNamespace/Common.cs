@@ -118,6 +118,7 @@ namespace CommonNamespace
             }
             catch (Exception)
             {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
             }
 
             return obj;
@@ -137,13 +138,14 @@ namespace CommonNamespace
             {
                 len = System.Runtime.InteropServices.Marshal.SizeOf(structure.GetType());
                 p = System.Runtime.InteropServices.Marshal.AllocHGlobal(len);
-                System.Runtime.InteropServices.Marshal.StructureToPtr(structure, p, true);
+                System.Runtime.InteropServices.Marshal.StructureToPtr(structure, p, false);
                 System.Runtime.InteropServices.Marshal.Copy(p, buffer, offset, len);
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
                 outlength = len;
             }
             catch (Exception)
             {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
             }
         }
 
@@ -243,6 +245,7 @@ namespace CommonNamespace
             gfx.FillEllipse(pgb, 0, 0, 2 * depth, 2 * depth);
             gfx.Dispose();
             pgb.Dispose();
+            gp.Dispose();
 
             // The rectangle itself is filled at full shadow opacity before the fading border is
             // drawn around it.
@@ -316,7 +319,7 @@ namespace CommonNamespace
                         {
                             if (double.IsNaN((double)array[i]))
                             {
-                                array[i] = -1e+06f;
+                                array[i] = -1e+06;
                             }
                         }
                     }

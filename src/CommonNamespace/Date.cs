@@ -472,7 +472,7 @@ namespace CommonNamespace
         //проверка даты
         public static bool DATE_CheckDate(Chrono pChrono)
         {
-            if (pChrono.da_day > 31 || pChrono.da_mon > 12 ||
+            if (pChrono.da_day == 0 || pChrono.da_day > 31 || pChrono.da_mon == 0 || pChrono.da_mon > 12 ||
                 pChrono.da_year < 10)
             {
                 return (false);

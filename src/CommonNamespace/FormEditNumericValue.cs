@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace CommonNamespace
@@ -94,7 +95,7 @@ namespace CommonNamespace
                 {
                     case valuetype.Float:
                         textValue.AllowFloat = true;
-                        textValue.AllowNagative = true;
+                        textValue.AllowNagative = m_allownegative;
                         // Unboxing needs the exact boxed type, so a boxed double must be unboxed
                         // as double before it is narrowed to float.
                         if (m_value.GetType() == typeof(System.Single))
@@ -107,7 +108,7 @@ namespace CommonNamespace
                         break;
                     case valuetype.Integer:
                         textValue.AllowFloat = false;
-                        textValue.AllowNagative = true;
+                        textValue.AllowNagative = m_allownegative;
                         // Each integral type is unboxed as itself and then converted. Long and
                         // unsigned values wider than int wrap in the default unchecked context, so
                         // 4294967296L shows as 0.
@@ -141,22 +142,22 @@ namespace CommonNamespace
 
         private void OnOK()
         {
-            switch (m_type)
-            {
-                case valuetype.Float:
-                    m_value = FloatFormatter.Get(textValue.Text);
-                    break;
-                case valuetype.Integer:
-                    textValue.AllowFloat = false;
-                    textValue.AllowNagative = true;
-                    // This parse sits outside the try below, so an exception thrown here is not
-                    // caught in this method.
-                    m_value = int.Parse(textValue.Text);
-                    break;
-            }
-
             try
             {
+                // A text that does not parse (empty, or a lone minus sign) throws into the catch
+                // below, which keeps the dialog open.
+                switch (m_type)
+                {
+                    case valuetype.Float:
+                        m_value = float.Parse(textValue.Text, CultureInfo.InvariantCulture);
+                        break;
+                    case valuetype.Integer:
+                        textValue.AllowFloat = false;
+                        textValue.AllowNagative = m_allownegative;
+                        m_value = int.Parse(textValue.Text);
+                        break;
+                }
+
                 // MinValue and MaxValue must be boxed the same way as the value: float for Float
                 // and int for Integer. Any other boxed type makes the unboxing throw.
                 switch (m_type)
@@ -234,6 +235,7 @@ namespace CommonNamespace
             catch (Exception exc)
             {
                 MessageBox.Show(exc.Message, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
             }
 
             // Setting DialogResult on a modal form closes it.

@@ -67,7 +67,7 @@ namespace CommonNamespace
                     using (Brush b = new SolidBrush(e.ForeColor))
                     {
                         e.DrawBackground();
-                        e.Graphics.DrawString(this.Items[e.Index].ToString(), this.Font, b, e.Bounds);
+                        e.Graphics.DrawString(this.GetItemText(this.Items[e.Index]), this.Font, b, e.Bounds);
                         e.DrawFocusRectangle();
                     }
         }

@@ -53,8 +53,8 @@ namespace CommonNamespace
         }
 
         /// <summary>
-        /// A missing file gives an empty register. Any read error is swallowed, and the records
-        /// read before it are kept.
+        /// A missing file gives an empty register. A read error gives null, so a partly read
+        /// register is never stored over the file.
         /// </summary>
         internal static PoverkaRegister Load(string path)
         {
@@ -110,7 +110,7 @@ namespace CommonNamespace
                 }
                 catch(Exception)
                 {
-
+                    pr = null;
                 }
             }
             return pr;

@@ -18,7 +18,7 @@ namespace CommonNamespace
             string directoryName = Path.GetDirectoryName(filename);
             try
             {
-                if (false == Directory.Exists(directoryName))
+                if (!string.IsNullOrEmpty(directoryName) && false == Directory.Exists(directoryName))
                 {
                     Directory.CreateDirectory(directoryName);
                 }

@@ -169,6 +169,7 @@ namespace ReportViewer
                 lock (_sync)
                 {
                     _zoom = (value >= 0.1f) ? value : 0.1f;
+                    UpdateImages(_zoom);
                     CalcSizes();
                     Invalidate();
                 }

@@ -134,11 +134,19 @@ namespace ZendaVex.Tests
         }
 
         [Fact]
-        public void VoltageEntryRefusesOutOfRangeAndWrongVoltageFailsOutput()
+        public void VoltageEntryRefusesMinusAndOutOfRangeAndWrongVoltageFailsOutput()
         {
+            KeyPressEventArgs minus = new KeyPressEventArgs('-');
             Ui ui = new Ui()
                 .AnswerMessage("Выполнить поверку?", "Yes")
-                .Answer<CommonNamespace.FormEditNumericValue>(f => { EnterVoltage(f, "3"); EnterVoltage(f, "0.38"); })
+                .Answer<CommonNamespace.FormEditNumericValue>(f =>
+                {
+                    TextBox box = Ui.Field<TextBox>(f, "textValue");
+                    box.Text = "";
+                    Ui.Call(box, "OnKeyPress", minus);
+                    EnterVoltage(f, "3");
+                    EnterVoltage(f, "0.38");
+                })
                 .Answer<CommonNamespace.FormEditNumericValue>(f => EnterVoltage(f, "1.5"));
             Run(ui, Settings.tConnectType.ethernet, null, main =>
             {
@@ -146,6 +154,7 @@ namespace ZendaVex.Tests
                 Assert.Equal(ResultAnalizer.tResult.success, r.IOutResults[0]);
                 Assert.Equal(ResultAnalizer.tResult.failed, r.IOutResults[1]);
             });
+            Assert.True(minus.Handled, "the voltage box took a minus sign");
             Assert.Contains(ui.Messages, m => m.Contains("2.85") || m.Contains("2,85"));
         }
 

@@ -145,11 +145,11 @@ namespace CommonNamespace
             try
             {
                 // A text that does not parse (empty, or a lone minus sign) throws into the catch
-                // below, which keeps the dialog open.
+                // below, which keeps the dialog open. A float takes '.' as FloatFormatter.Get does.
                 switch (m_type)
                 {
                     case valuetype.Float:
-                        m_value = float.Parse(textValue.Text, CultureInfo.InvariantCulture);
+                        m_value = float.Parse(textValue.Text.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
                         break;
                     case valuetype.Integer:
                         textValue.AllowFloat = false;

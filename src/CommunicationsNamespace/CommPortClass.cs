@@ -75,7 +75,7 @@ namespace CommunicationsNamespace
 		internal extern static bool SetCommTimeouts(SafeFileHandle hFile,
 													[In] ref COMMTIMEOUTS lpCommTimeouts);
 
-		[DllImport("kernel32.dll")]
+		[DllImport("kernel32.dll", SetLastError = true)]
 		internal extern static bool EscapeCommFunction(SafeFileHandle hFile,
 			uint dwFunc);
 
@@ -280,21 +280,21 @@ namespace CommunicationsNamespace
 
 			string strMsg;
 
-			_handle.PortName = name;
-			_handle.BaudRate = baudRate;
-			_handle.DataBits = dataBits;
-			_handle.Parity = parity;
-			_handle.StopBits = stopbits;
-			_handle.Handshake = handshake;
-			_handle.ReadTimeout = 100;	//Таймаут чтения
-			_handle.WriteTimeout = 10000;  //Таймаут записи
-
-            // The cached timeouts describe the previous handle. Clearing them makes the next
-            // SetTimeoutsEx write to the new one.
-            ResetTimeouts();
-
 			try
 			{
+				_handle.PortName = name;
+				_handle.BaudRate = baudRate;
+				_handle.DataBits = dataBits;
+				_handle.Parity = parity;
+				_handle.StopBits = stopbits;
+				_handle.Handshake = handshake;
+				_handle.ReadTimeout = 100;	//Таймаут чтения
+				_handle.WriteTimeout = 10000;  //Таймаут записи
+
+				// The cached timeouts describe the previous handle. Clearing them makes the next
+				// SetTimeoutsEx write to the new one.
+				ResetTimeouts();
+
 				_handle.Open();
 				// Must follow Open, because the stream and its handle exist only while the port is
 				// open.

@@ -170,6 +170,9 @@ namespace CommunicationsNamespace
                     }
                     if (timeSpan.TotalMilliseconds >= msTimeout)
                     {
+                        // A reply still arriving at the deadline is returned as it stands.
+                        if (_rlength > 0)
+                            break;
                         error = TypeError.timeout_error;
                         return error;
                     }
@@ -270,6 +273,8 @@ namespace CommunicationsNamespace
                             __cmd = __cmd.Replace("\n", "");
 
                             _commPortClass.AddMessageInt(ClassError.infomessage_error, 1, "Answer  \"" + __cmd + "\"");
+                            // An earlier partial chunk may have left the unexpected-answer error.
+                            _strLastError = "";
                             break;
                         }
                         else
@@ -285,6 +290,12 @@ namespace CommunicationsNamespace
                         {
                             Thread.Sleep(0);
                             continue;
+                        }
+                        else
+                        {
+                            // A failed port read (not a timeout) ends the wait with its error.
+                            _strLastError = _commPortClass.GetStrLastError();
+                            return error;
                         }
                 }
             }
@@ -469,6 +480,11 @@ namespace CommunicationsNamespace
                         {
                             Thread.Sleep(0);
                             continue;
+                        }
+                        else
+                        {
+                            _strLastError = _commPortClass.GetStrLastError();
+                            break;
                         }
                 }
             }

@@ -70,7 +70,7 @@ namespace PeltaTo
         /// <summary>
         /// A null src throws here, unlike the buffer methods.
         /// </summary>
-        public void CopyFrom(DeviceVersion src)
+        public void CopyFrom(ServCenter src)
         {
             _SerialNumVar = src._SerialNumVar;
         }

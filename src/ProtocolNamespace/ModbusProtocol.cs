@@ -550,7 +550,7 @@ namespace ProtocolNamespace
 					break;
 				
 				default:
-					ilogger.AddMessage(CommunicationsNamespace.ClassError.protocol_error, 2, string.Format("Необрабатываемый код функции при анализе ответа!", bufPar._rBuffer[1]));
+					ilogger.AddMessage(CommunicationsNamespace.ClassError.protocol_error, 2, string.Format("Необрабатываемый код функции при анализе ответа (код {0})!", bufPar._rBuffer[1]));
 					errorcode = error_modbus;
 					return CommunicationsNamespace.TypeError.fatal_error;
 			} // switch(bufPar._rBuffer[1])
@@ -583,7 +583,8 @@ namespace ProtocolNamespace
 			{
 				if(bufPar._rBuffer[1] != FUNCTION_14)
 				{
-					errmes = string.Format("Принято неверное количество байт данных (принято %d, ожидалось %d)!", bufPar._rLength, correctlen);
+					errmes = string.Format("Принято неверное количество байт данных (принято {0}, ожидалось {1})!", bufPar._rLength, correctlen);
+					ilogger.AddMessage(CommunicationsNamespace.ClassError.protocol_error, 1, errmes);
 					errorcode = error_modbus;
 					return CommunicationsNamespace.TypeError.fatal_error;
 				}

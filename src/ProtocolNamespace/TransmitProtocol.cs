@@ -109,6 +109,7 @@ namespace ProtocolNamespace
 										// echo has arrived so far, reading continues.
 										bufPar._rLength = _buf._rLength - _buf._wLength;
 										Array.Copy(_buf._rBuffer, _buf._wLength, _buf._rBuffer, 0, bufPar._rLength);
+										_buf._rLength = bufPar._rLength;
 									}
 									else
 									{

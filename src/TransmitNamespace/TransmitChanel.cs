@@ -278,8 +278,8 @@ namespace TransmitNamespace
 									// Work returns the number of elements that connected or polled
 									// successfully. Zero without a stop request means every device
 									// failed, so the link is released and then reopened through
-									// restart_cmd.
-									if ((this.Work() == 0) && !this._worker._stop)
+									// restart_cmd. With no elements nothing failed.
+									if ((this.Work() == 0) && !this._worker._stop && (this._driverElements.Count > 0))
 									{
 										this.AddMessage(ClassError.infomessage_error, 0, "Освобождение канала связи...");
 										if (this._worker.Disconnect() == TypeError.no_error)

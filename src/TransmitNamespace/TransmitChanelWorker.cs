@@ -37,6 +37,7 @@ namespace TransmitNamespace
         private CommPortClass _commPort;                            // класс ассинхроннного обмена через СОМ-порт
         private SocketClass _socket;                                // класс синхронного обмена через TCP ethernet сокет
         private ModemInitter _modemInitter;                         // класс установщика соединения модема
+        private ConnectionParams.ChanelType _openType = ConnectionParams.ChanelType._directcom; // тип открытого соединения
 
         /// <summary>
         /// Holds the text of the last failure. GetStrLastError returns it and clears it.
@@ -104,11 +105,12 @@ namespace TransmitNamespace
         {
             TypeError error = TypeError.fatal_error;
 
-            // Closing uses the current _params._type, so changing the type before Connect closes
-            // by the new type. A failed close aborts the connect with that error.
+            // Closing uses the type opened last, so changing the type before Connect still closes
+            // the old link. A failed close aborts the connect with that error.
             if ((error = Disconnect()) != TypeError.no_error)
                 return error;
 
+            _openType = _params._type;
             switch (_params._type)
             {
                 case ConnectionParams.ChanelType._directcom:
@@ -155,7 +157,7 @@ namespace TransmitNamespace
         {
             TypeError error = TypeError.fatal_error;
 
-            switch (_params._type)
+            switch (_openType)
             {
                 case ConnectionParams.ChanelType._directcom:
                     if ((error = _commPort.ClosePort()) != TypeError.no_error)
@@ -445,6 +447,7 @@ namespace TransmitNamespace
                             else
                             {
                                 mbBreak = true;
+                                break;
                             }
                         }
                         break;

@@ -105,6 +105,7 @@ namespace USBHid {
 				// The path is written into the next free slot even for non-matching devices; the
 				// next match overwrites it.
 				if( GetHidDevicePath( vid, pid, index, ref m_SerialNumListAr.m_serialNumList[m_SerialNumListAr.m_Cnt].devicePath ) == TrackSerialNumbers.HidStatus.HID_DEVICE_SUCCESS ) {
+					HID_Serial_Number = HID_Manufacturer = HID_Product = "";
 					IntPtr hHidDeviceHandle = OpenDeviceByVidPid( m_SerialNumListAr.m_serialNumList[m_SerialNumListAr.m_Cnt].devicePath, vid, pid, ref err );
 					// Error 32 is ERROR_SHARING_VIOLATION. A device already held open elsewhere is
 					// still queried here.
@@ -163,19 +164,19 @@ namespace USBHid {
 			Guid gHid;
 
 			gHid = Guid.Empty;
-			int hDevInfo = 0;
+			IntPtr hDevInfo = IntPtr.Zero;
 
 			USBApi.HidD_GetHidGuid( ref gHid );
 
-			int i = USBApi.SetupDiGetClassDevs( ref gHid, null, null, USBApi.ClassDevsFlags.DIGCF_PRESENT | USBApi.ClassDevsFlags.DIGCF_DEVICEINTERFACE );
+			IntPtr i = USBApi.SetupDiGetClassDevs( ref gHid, null, null, USBApi.ClassDevsFlags.DIGCF_PRESENT | USBApi.ClassDevsFlags.DIGCF_DEVICEINTERFACE );
 
 			hDevInfo = i;
 
-			if( i != 0 ) {
+			if( i != IntPtr.Zero ) {
 				USBApi.SP_DEVICE_INTERFACE_DATA spDevInterfaceData = new USBApi.SP_DEVICE_INTERFACE_DATA();
 				spDevInterfaceData.cbSize = Marshal.SizeOf( spDevInterfaceData );
 
-				if( index < 128 && USBApi.SetupDiEnumDeviceInterfaces( hDevInfo, 0, ref gHid, index, ref spDevInterfaceData ) != 0 ) {
+				if( index < 128 && USBApi.SetupDiEnumDeviceInterfaces( hDevInfo, IntPtr.Zero, ref gHid, index, ref spDevInterfaceData ) != 0 ) {
 					int setupDiGetDeviceInterfaceDetail_Ret = 0;
 					int requiredSize = 0;
 
@@ -208,6 +209,7 @@ namespace USBHid {
 						AddLog( string.Format( "SetupDiGetDeviceInterfaceDetail 0x{0}", GetLastError.ToString( "X8" ) ) + " " + MessageFormatter.FormatStringMessage( GetLastError ) );
 					}
 				}
+				USBApi.SetupDiDestroyDeviceInfoList( hDevInfo );
 			}
 
 			return ( status );
@@ -290,23 +292,27 @@ namespace USBHid {
 			HID_Close();
 			if( pTrackSerialNumbers.deviceStatus != TrackSerialNumbers.HidStatus.HID_DEVICE_SUCCESS ) {
 				AddLog( "pTrackSerialNumbers.deviceStatus != TrackSerialNumbers.HidStatus.HID_DEVICE_SUCCESS!" );
+				Marshal.FreeHGlobal( pIntPtr );
 				return ( TrackSerialNumbers.HidStatus.HID_DEVICE_NOT_OPENED );
 			}
 
 			hHidDeviceHandle = OpenDeviceByVidPid( pTrackSerialNumbers.devicePath, vid, pid, ref err );
 			if( hHidDeviceHandle == (IntPtr)FileApi.INVALID_HANDLE_VALUE ) {
 				AddLog( "hHidDeviceHandle == INVALID_HANDLE_VALUE" );
+				Marshal.FreeHGlobal( pIntPtr );
 				return ( TrackSerialNumbers.HidStatus.HID_DEVICE_ALREADY_OPENED );
 			}
 
 			if( USBApi.HidD_GetSerialNumberString( hHidDeviceHandle, pIntPtr, Utf16BufferSize ) ) {
 				HID_Serial_Number = Marshal.PtrToStringAuto( pIntPtr );
 			}
+			Marshal.FreeHGlobal( pIntPtr );
 
 			// The serial number read now must equal the one recorded during enumeration. This
 			// keeps the caller bound to the device it chose.
 			if( pTrackSerialNumbers.serialNum != HID_Serial_Number ) {
 				AddLog( "pTrackSerialNumbers.serialNum != HID_Serial_Number" );
+				FileApi.CloseHandle( hHidDeviceHandle );
 				return ( TrackSerialNumbers.HidStatus.HID_DEVICE_ALREADY_OPENED );
 			}
 
@@ -334,7 +340,7 @@ namespace USBHid {
 				// Platform id 2 is VER_PLATFORM_WIN32_NT. Version 5.1 and later get a 512-report
 				// input ring, and 5.0 gets 200.
 				if( osVersionInfo.dwPlatformId == 2u && osVersionInfo.dwMajorVersion >= 5u ) {
-					if( osVersionInfo.dwMinorVersion >= 1u ) {
+					if( osVersionInfo.dwMajorVersion > 5u || osVersionInfo.dwMinorVersion >= 1u ) {
 						USBApi.HidD_SetNumInputBuffers( m_HidDevice.hndHidDevice, 512 );
 					}
 					else if( osVersionInfo.dwMinorVersion == 0u ) {
@@ -448,7 +454,9 @@ namespace USBHid {
 
 		/// <summary>
 		/// Reads reports until one carries fewer than 61 payload bytes, which mirrors the write
-		/// framing. nBytesRead accumulates the payload across chunks.
+		/// framing. nBytesRead accumulates the payload across chunks. Once msTout has passed the
+		/// next pass ends with HID_DEVICE_TRANSFER_TIMEOUT; a ReadFile already waiting for a
+		/// report is not cut short.
 		/// </summary>
 		public TrackSerialNumbers.HidStatus HID_ReadFile( byte[] buffer, int bufferSize, ref int nBytesRead, uint msTout ) {
 			TrackSerialNumbers.HidStatus status = TrackSerialNumbers.HidStatus.HID_DEVICE_SUCCESS;
@@ -473,6 +481,11 @@ namespace USBHid {
 
 				if( m_HidDevice.bDeviceOpen == false ) {
 					status = TrackSerialNumbers.HidStatus.HID_DEVICE_NOT_OPENED;
+					break;
+				}
+
+				if( ( DateTime.Now - t1 ).TotalMilliseconds >= msTout ) {
+					status = TrackSerialNumbers.HidStatus.HID_DEVICE_TRANSFER_TIMEOUT;
 					break;
 				}
 

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -38,9 +41,10 @@ namespace ZendaVex.Tests
         /// <summary>
         /// Starts the program on the bench with this connection, presses Start, confirms the
         /// conditions and the device, and waits until the Start button returns. during runs on the
-        /// UI thread once the device is confirmed.
+        /// UI thread once the device is confirmed; set changes the settings, before runs ahead of Start.
         /// </summary>
-        private static Form_Main Run(Ui ui, Settings.tConnectType type, Action<Form_Main> during, Action<Form_Main> after, string versions = null)
+        private static Form_Main Run(Ui ui, Settings.tConnectType type, Action<Form_Main> during, Action<Form_Main> after, string versions = null,
+            Action<Settings> set = null, Action<Form_Main> before = null)
         {
             Ui.CleanWorkFolder();
             Settings settings = new Settings();
@@ -48,6 +52,10 @@ namespace ZendaVex.Tests
             settings.ConnectType = type;
             settings.CommPort = "/dev/ttyUSB91";
             settings.CommPortSks6 = "/dev/ttyUSB90";
+            if (set != null)
+            {
+                set(settings);
+            }
             settings.Save(Ui.Exe("settings.txt"));
             if (versions != null)
             {
@@ -62,6 +70,10 @@ namespace ZendaVex.Tests
                 Ui.Pump(300);
                 Ui.Field<MyPoveritelListItem>(main, "_myPoveritelList").Ctrl.ComboList.SelectedIndex = 0;
                 ToolStripButton play = Ui.Field<ToolStripButton>(main, "toolStripButtonPlay");
+                if (before != null)
+                {
+                    before(main);
+                }
                 play.PerformClick();
                 DateTime end = DateTime.Now.AddSeconds(90);
                 bool confirmed = false;
@@ -82,6 +94,57 @@ namespace ZendaVex.Tests
                 main.Close();
             });
             return main;
+        }
+
+        /// <summary>
+        /// A line to the bench's device on a port of its own that echoes each request back, as a
+        /// two-wire line does, and then passes on the device's reply in two parts.
+        /// </summary>
+        private static int EchoingLine()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient program = listener.AcceptTcpClient())
+                    using (TcpClient device = new TcpClient("127.0.0.1", 5001))
+                    {
+                        byte[] request;
+                        while ((request = Frame(program.GetStream())) != null)
+                        {
+                            program.GetStream().Write(request, 0, request.Length);
+                            device.GetStream().Write(request, 0, request.Length);
+                            byte[] reply = Frame(device.GetStream());
+                            program.GetStream().Write(reply, 0, reply.Length / 2);
+                            Thread.Sleep(50);
+                            program.GetStream().Write(reply, reply.Length / 2, reply.Length - reply.Length / 2);
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // the program closed the line
+                }
+                listener.Stop();
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        /// <summary>One Modbus ASCII frame up to its LF, or null at the end of the stream.</summary>
+        private static byte[] Frame(NetworkStream stream)
+        {
+            List<byte> frame = new List<byte>();
+            for (int b = stream.ReadByte(); b >= 0; b = stream.ReadByte())
+            {
+                frame.Add((byte)b);
+                if (b == '\n')
+                {
+                    return frame.ToArray();
+                }
+            }
+            return null;
         }
 
         private static List<ResultAnalizer> Results(Form_Main main)
@@ -119,6 +182,30 @@ namespace ZendaVex.Tests
             List<ResultAnalizer> stored = Ui.Stored(123456u);
             Assert.True(Passed(stored[stored.Count - 1]));
             Assert.Equal(16f, stored[stored.Count - 1].V[0, 1]);
+        }
+
+        [Fact]
+        public void RunReachesDeviceOverLineThatEchoesRequests()
+        {
+            Ui ui = new Ui().AnswerMessage("Выполнить поверку?", "No");
+            Run(ui, Settings.tConnectType.ethernet, null, main => Assert.Empty(Results(main)), null, s => s.IPPort = EchoingLine());
+            Assert.Contains(ui.Messages, m => m.Contains("Выполнить поверку?"));
+        }
+
+        [Fact]
+        public void StartWithoutComPortLeavesChannelForNextStart()
+        {
+            Ui ui = new Ui().AnswerMessage("Выполнить поверку?", "No");
+            Run(ui, Settings.tConnectType.direct, null, main => Assert.Empty(Results(main)), null, s => s.CommPort = "", main =>
+            {
+                ToolStripButton play = Ui.Field<ToolStripButton>(main, "toolStripButtonPlay");
+                play.PerformClick();
+                Ui.Pump(2500);
+                play.PerformClick();
+                Ui.Pump(1500);
+                Ui.Field<Settings>(main, "_settings").ConnectType = Settings.tConnectType.ethernet;
+            });
+            Assert.Contains(ui.Messages, m => m.Contains("Выполнить поверку?"));
         }
 
         [Fact]

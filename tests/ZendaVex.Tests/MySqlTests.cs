@@ -125,6 +125,7 @@ namespace ZendaVex.Tests
             });
             Assert.Equal("2", Row("SELECT COUNT(*) FROM raldaren.resultscommon WHERE serial=@p0 AND produced=@p1", (int)serial, printed)[0]);
             Assert.Equal(new[] { printed, printed }, Ui.Stored(serial).Select(r => r.Produced.ToString("yyyy-MM-dd HH:mm:ss")));
+            Assert.Equal("1", Row("SELECT COUNT(*) FROM adi.adevices WHERE serial=@p0", (int)serial)[0]);
         }
 
         [Fact]

@@ -28,17 +28,20 @@ namespace CommonNamespace
         {
             // Any failure is reported only by a message box, and only when form is not null. With
             // a null form the call fails silently, and the caller gets no result either way.
+            PdfDocument document = null;
+            XImage xImage = null;
+            XGraphics xgraphics = null;
             try
             {
                 System.IO.MemoryStream imageStream = new System.IO.MemoryStream();
                 image.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png);
-                XImage xImage = XImage.FromStream(imageStream);
+                xImage = XImage.FromStream(imageStream);
                 double width = xImage.PointWidth;
                 double height = xImage.PointHeight;
                 PdfPage page = new PdfPage();
-                PdfDocument document = new PdfDocument();
+                document = new PdfDocument();
                 document.Pages.Add(page);
-                XGraphics xgraphics = XGraphics.FromPdfPage(document.Pages[0]);
+                xgraphics = XGraphics.FromPdfPage(document.Pages[0]);
                 // A square image gets portrait orientation. The page size is then set to the image
                 // size in points, so drawing at 0,0 fills the page exactly.
                 if (width > height)
@@ -50,14 +53,17 @@ namespace CommonNamespace
                 xgraphics.DrawImage(xImage, 0, 0);
                 document.Save(destinaton);
                 document.Close();
-                document.Dispose();
-                xImage.Dispose();
-                xgraphics.Dispose();
             }
             catch (System.Exception exc)
             {
                 if (form != null)
                     MessageBox.Show("Ошибка выполнения при сохранении pdf документов (5): " + exc.Message, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                document?.Dispose();
+                xImage?.Dispose();
+                xgraphics?.Dispose();
             }
         }
     }

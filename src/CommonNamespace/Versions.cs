@@ -89,7 +89,7 @@ namespace CommonNamespace
                     string strsoft = "";
                     string strhard = "";
 
-                    StreamReader sr = new StreamReader(filename);
+                    using (StreamReader sr = new StreamReader(filename))
                     // Each line adds one entry, even an empty line (both values -1). Text before
                     // the first space gives the soft version and text after it the hard version;
                     // "0102 0A03" gives "0102" and "0A03".
@@ -120,7 +120,6 @@ namespace CommonNamespace
                         }
                         m_array.Add(new Versions(strsoft, strhard));
                     }
-                    sr.Dispose();
                 }
                 catch (Exception)
                 {

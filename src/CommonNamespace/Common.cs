@@ -189,7 +189,7 @@ namespace CommonNamespace
             len += buff.Length;
         }
 
-        public static int TwoComplement(int x)
+        public static int MakeEven(int x)
         {
             // Rounds an odd value away from zero to the next even one: 5 gives 6, -5 gives -6, and
             // even values are unchanged.

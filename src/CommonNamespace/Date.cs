@@ -188,16 +188,16 @@ namespace CommonNamespace
         //работа с датой
         public static long DATE_DaysInDate(Chrono pDat)
         {
-            long /*WORD*/ DaysInMonth;
+            long /*WORD*/ YearsInCycle;
             long /*WORD*/ ost;
             long /*LWORD*/ Days;
             byte cnt;
 
             ost = pDat.da_year >> 2;
-            DaysInMonth = pDat.da_year % 4;
+            YearsInCycle = pDat.da_year % 4;
             Days = (ost * (1461));
 
-            for (cnt = 0; cnt < DaysInMonth; cnt++)
+            for (cnt = 0; cnt < YearsInCycle; cnt++)
             {
                 Days += (cnt % 4 == 0) ? (366) : (365);
             }

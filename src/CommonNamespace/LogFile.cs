@@ -80,7 +80,7 @@ namespace CommonNamespace
         /// <param name="checkNew"></param>
         public void Open(bool checkNew)
         {
-            int k; int l; string recString = ""; FileInfo[] files; string strfilename = ""; string tmp = "";
+            int k; int number; string recString = ""; FileInfo[] files; string strfilename = ""; string strnumber = "";
             m_reccnt = 0;
             try
             {
@@ -103,12 +103,12 @@ namespace CommonNamespace
                             {
                                 try
                                 {
-                                    tmp = files[k].Name;
-                                    tmp = Path.GetFileNameWithoutExtension(tmp);
-                                    tmp = tmp.Remove(0, m_filename.Length);
-                                    l = int.Parse(tmp);
-                                    if (l > m_opencnt)
-                                        m_opencnt = l;
+                                    strnumber = files[k].Name;
+                                    strnumber = Path.GetFileNameWithoutExtension(strnumber);
+                                    strnumber = strnumber.Remove(0, m_filename.Length);
+                                    number = int.Parse(strnumber);
+                                    if (number > m_opencnt)
+                                        m_opencnt = number;
                                 }
                                 catch (System.Exception) { }
                             }

@@ -20,7 +20,7 @@ namespace CommonNamespace
 
        public static bool GET_BIT(UInt32  dest, int bit)   
        {
-           return ((ulong)dest & (1U << bit)) != 0 ? true : false;    
+           return (dest & (1U << bit)) != 0 ? true : false;    
        }
 
     }

@@ -148,7 +148,7 @@ namespace CommonNamespace
                     pDat.da_year--;
                 }
             }
-            pDat.da_day = (byte)DATE_DaysInMonth(pDat.da_mon, pDat.da_year);
+            pDat.da_day = DATE_DaysInMonth(pDat.da_mon, pDat.da_year);
         }
 
         /// <summary>
@@ -391,7 +391,7 @@ namespace CommonNamespace
             byte wd;
 
             //will be chrono updated
-            chrono.da_day = (byte)DATE_DaysInMonth(chrono.da_mon, chrono.da_year);
+            chrono.da_day = DATE_DaysInMonth(chrono.da_mon, chrono.da_year);
 
             for (byte i = 0; i < 7; i++)
             {
@@ -451,7 +451,7 @@ namespace CommonNamespace
                 }
             }
 
-            return ((byte)(day_of_week_c[(code - 1) % 7]));
+            return (day_of_week_c[(code - 1) % 7]);
         }
 
         

@@ -63,7 +63,7 @@ namespace CommonNamespace
                     try
                     {
                         XmlSerializer s = new XmlSerializer(type);
-                        obj = (Object)s.Deserialize(sr);
+                        obj = s.Deserialize(sr);
                     }
                     catch (Exception)
                     {

@@ -214,7 +214,7 @@ namespace ReportViewer
                     cury = 0;
 
                     //first translate the graphics object to the current scroll pos
-                    e.Graphics.TranslateTransform(AutoScrollPosition.X, (float)AutoScrollPosition.Y);
+                    e.Graphics.TranslateTransform(AutoScrollPosition.X, AutoScrollPosition.Y);
                     e.Graphics.FillRectangle(brush, back);
 
                     for (i = 0; i < _sizes.Count; i++)

@@ -330,9 +330,9 @@ namespace ProtocolNamespace
 						{
 							switch (_buf._wBuffer[1])
 							{
-								case 3:
-								case 4:
-									if ((_buf._rBuffer[1] & 0x80) > 0)
+								case ModbusProtocol.FUNCTION_03:
+								case ModbusProtocol.FUNCTION_04:
+									if ((_buf._rBuffer[1] & ModbusProtocol.error_modbus) > 0)
 									{
 										bOk = true;		// Исключение
 									}
@@ -349,8 +349,8 @@ namespace ProtocolNamespace
 									}
 									break;
 								// A normal reply to function 0x10 is exactly 8 bytes.
-								case 0x10:
-									if ((_buf._rBuffer[1] & 0x80) > 0)
+								case ModbusProtocol.FUNCTION_10:
+									if ((_buf._rBuffer[1] & ModbusProtocol.error_modbus) > 0)
 									{
 										bOk = true;		// Исключение
 									}
@@ -359,12 +359,12 @@ namespace ProtocolNamespace
 										bOk = true;
 									}
 									break;
-								case 0x48:
+								case ModbusProtocol.FUNCTION_48:
 									// Request bytes 12-13 must match reply bytes 4-5. Otherwise
 									// the frame is not taken as the reply and reading continues.
 									if ((_buf._wBuffer[12] == _buf._rBuffer[4]) && (_buf._wBuffer[13] == _buf._rBuffer[5]))
 									{
-										if ((_buf._rBuffer[1] & 0x80) > 0)
+										if ((_buf._rBuffer[1] & ModbusProtocol.error_modbus) > 0)
 										{
 											bOk = true;		// Исключение
 										}

@@ -91,7 +91,7 @@ namespace PeltaTo
             int result = 0;
             // 513 is 0x0201. Software below it is checked against Size_less0201, and software from
             // it on against Size_more0201.
-            int resultmust = software < 513?Size_less0201:Size_more0201;
+            int resultmust = software < DeviceVersion.VERSION_0x0201?Size_less0201:Size_more0201;
             
             try
             {
@@ -128,7 +128,7 @@ namespace PeltaTo
         {
 
             int result = 0;
-            int resultmust = software < 513 ? Size_less0201 : Size_more0201;
+            int resultmust = software < DeviceVersion.VERSION_0x0201 ? Size_less0201 : Size_more0201;
             try
             {
                 result += _common.ToBuffer(buffer, offset + result, logger);

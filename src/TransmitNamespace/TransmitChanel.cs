@@ -127,11 +127,9 @@ namespace TransmitNamespace
 			int i;
 		    // Example line: "RX 003 bytes: 0A FF 10". offset + count must stay within buffer.
 		    string strbuffer = string.Format("{0} {1} bytes:", header, count.ToString("D3"));
-		    byte[] buffer1 = new byte[count];
 			for (i = 0; i < count; i++)
 			{
 				strbuffer += string.Format(" {0}", buffer[offset + i].ToString("X2"));
-				buffer1[i] = buffer[offset + i];
 			}
 			this.AddMessage(ClassError.infomessage_error, 2, strbuffer);
 		}

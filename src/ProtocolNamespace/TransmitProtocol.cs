@@ -159,7 +159,7 @@ namespace ProtocolNamespace
 		TypeError PrepareBuffer(ConnectionParams.ProtoType protoType, Buffers bufPar, ref string strLastError)
 		{
 			int i;
-			ushort lenFix;
+			ushort lrc;
 			ushort lenPayload = 0;
 			TypeError res = TypeError.no_error;
 
@@ -180,8 +180,8 @@ namespace ProtocolNamespace
 						// The caller's last two bytes are left out and not sent. Only the low byte
 						// of the checksum goes into the frame. Example: a 6-byte caller buffer
 						// gives 4 data bytes and a 13-byte frame (1 + 8 + 2 + 2).
-						lenFix = CheckSumm.Crc(bufPar._wBuffer, bufPar._wLength - 2);
-						_fixBuffer[0] = (byte)lenFix;
+						lrc = CheckSumm.Crc(bufPar._wBuffer, bufPar._wLength - 2);
+						_fixBuffer[0] = (byte)lrc;
 						_buf._wBuffer[_buf._wLength] = MARKER_ASCII_START;
 						_buf._wLength++;
 						for (i = 0; i < bufPar._wLength - 2; i++)

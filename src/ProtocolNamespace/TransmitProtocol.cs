@@ -305,8 +305,8 @@ namespace ProtocolNamespace
 		TypeError AnalizeBuffer_ModbusRTU(byte[] buffer, ref int nBytesRead, ref string strLastError)
 		{
 			bool bOk = false;
-			ushort frameR0 = 0;
-			ushort frameR1 = 0;
+			ushort wCorrectCrc = 0;
+			ushort wCrc = 0;
 			ushort wrCount;
 			TypeError res = TypeError.timeout_error;
 
@@ -314,9 +314,9 @@ namespace ProtocolNamespace
 			if (_buf._rLength >= 5)
 			{
 					// The received checksum is the last two bytes read as a little-endian ushort.
-					frameR0 = CheckSumm.Crc16(_buf._rBuffer, _buf._rLength - 2);
-					frameR1 = BitConverter.ToUInt16(_buf._rBuffer, _buf._rLength - 2);
-					if (frameR0 == frameR1)
+					wCorrectCrc = CheckSumm.Crc16(_buf._rBuffer, _buf._rLength - 2);
+					wCrc = BitConverter.ToUInt16(_buf._rBuffer, _buf._rLength - 2);
+					if (wCorrectCrc == wCrc)
 					{
 						// When this is false, any frame with a matching CRC is accepted whatever
 						// its length.

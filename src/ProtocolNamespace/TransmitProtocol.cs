@@ -403,7 +403,7 @@ namespace ProtocolNamespace
 		}
 		TypeError AnalizeBuffer_ModbusASCII(byte[] buffer, ref int nBytesRead, ref string strLastError)
 		{
-			int rFound = 0, i, nChars = -1, posEnd = -1;
+			int rFound = 0, i, posStart = -1, posEnd = -1;
 			ushort wCorrectCrc = 0, wCrc = 0;
 			TypeError res = TypeError.timeout_error;
 
@@ -417,7 +417,7 @@ namespace ProtocolNamespace
 						// and then LF must follow it.
 						case MARKER_ASCII_START:
 							rFound = 1;
-							nChars = i;
+							posStart = i;
 							break;
 						case MARKER_ASCII_END1:
 							if (rFound == 1)
@@ -434,17 +434,17 @@ namespace ProtocolNamespace
 							break;
 					}
 				}
-				if (rFound == 3 && nChars != -1 && posEnd != -1)
+				if (rFound == 3 && posStart != -1 && posEnd != -1)
 				{
-					if (posEnd > nChars)
+					if (posEnd > posStart)
 					{
 						// Counts the hex characters between ':' and CR. Each pair decodes to one
 						// byte.
-						int nReply = posEnd - nChars - 2;
+						int nReply = posEnd - posStart - 2;
 						nBytesRead = 0;
 						for (i = 0; i < nReply; i += 2)
 						{
-							CodeConverter.AsciiByteToBinByte(_buf._rBuffer, nChars + 1 + i, buffer, nBytesRead);
+							CodeConverter.AsciiByteToBinByte(_buf._rBuffer, posStart + 1 + i, buffer, nBytesRead);
 							nBytesRead++;
 						}
 						// The last decoded byte is the checksum, computed over all the bytes
@@ -487,7 +487,7 @@ namespace ProtocolNamespace
 		}
 		TypeError AnalizeBuffer_PPP(byte[] buffer, ref int nBytesRead, ref string strLastError)
 		{
-			int rFound = 0, i, nChars = -1, posEnd = -1;
+			int rFound = 0, i, posStart = -1, posEnd = -1;
 			ushort wCorrectCrc = 0, wCrc = 0;
 			TypeError res = TypeError.timeout_error;
 
@@ -501,7 +501,7 @@ namespace ProtocolNamespace
 						// a start marker.
 						case MARKER_PPP_START:
 							rFound = 1;
-							nChars = i;
+							posStart = i;
 							break;
 						case MARKER_PPP_END:
 							if (rFound == 1)
@@ -514,26 +514,26 @@ namespace ProtocolNamespace
 							break;
 					}
 				}
-				if (rFound == 2 && nChars != -1 && posEnd != -1)
+				if (rFound == 2 && posStart != -1 && posEnd != -1)
 				{
-					if (posEnd > nChars)
+					if (posEnd > posStart)
 					{
-						int nReply = posEnd - nChars - 1;
+						int nReply = posEnd - posStart - 1;
 						nBytesRead = 0;
 						for (i = 0; i < nReply; i++)
 						{
 							// Заменяем маркер замены
-							if (_buf._rBuffer[nChars + 1 + i] == MARKER_PPP_REPLACE)
+							if (_buf._rBuffer[posStart + 1 + i] == MARKER_PPP_REPLACE)
 							{
 								// The byte after 0x7D is restored with XOR 0x20 and skipped by the
 								// extra i++.
-								buffer[nBytesRead] = (byte)(_buf._rBuffer[nChars + 1 + i + 1] ^ MARKER_PPP_MASK);
+								buffer[nBytesRead] = (byte)(_buf._rBuffer[posStart + 1 + i + 1] ^ MARKER_PPP_MASK);
 								nBytesRead++;
 								i++;
 							}
 							else
 							{
-								buffer[nBytesRead] = _buf._rBuffer[nChars + 1 + i];
+								buffer[nBytesRead] = _buf._rBuffer[posStart + 1 + i];
 								nBytesRead++;
 							}
 						}

@@ -610,9 +610,9 @@ namespace CommunicationsNamespace
         /// </summary>
         internal TypeError ReadAnyData(byte[] inBuffer, int offset, int count, int msTimeout, ref int nBytesRead, ref bool stop)
         {
-            TypeError _TypeError = TypeError.no_error;
+            TypeError te = TypeError.no_error;
 
-            DateTime _DateTimeNow = DateTime.Now;
+            DateTime startTime = DateTime.Now;
 
             nBytesRead = 0;
 
@@ -621,21 +621,21 @@ namespace CommunicationsNamespace
             {
 				if (stop)
 				{
-					_TypeError = TypeError.fatal_error;
+					te = TypeError.fatal_error;
 					break;
 				}
 
                 //set zero every time therefore register read does not fail :)
                 nBytesRead = 0;
 
-                if ((DateTime.Now - _DateTimeNow).TotalMilliseconds >= msTimeout)
+                if ((DateTime.Now - startTime).TotalMilliseconds >= msTimeout)
                 {
-                    _TypeError = TypeError.timeout_error;
+                    te = TypeError.timeout_error;
                     break;
                 }
 
-                _TypeError = ReadData(inBuffer, offset, (inBuffer.Length - offset), ref nBytesRead);
-                if (_TypeError == TypeError.timeout_error)
+                te = ReadData(inBuffer, offset, (inBuffer.Length - offset), ref nBytesRead);
+                if (te == TypeError.timeout_error)
                 {
                     // Yields the rest of the time slice before the next attempt.
                     System.Threading.Thread.Sleep(0);
@@ -647,7 +647,7 @@ namespace CommunicationsNamespace
                 }
             }
 
-            return _TypeError;
+            return te;
         }
 
 		// Applies the port timeouts when they differ from the ones set last.

@@ -268,21 +268,21 @@ namespace CommunicationsNamespace
                     {
                         if ((ans1 != "" && s.IndexOf(ans1) != -1) || (ans2 != "" && s.IndexOf(ans2) != -1))
                         {
-                            string __cmd = s;
-                            __cmd = __cmd.Replace("\r", "");
-                            __cmd = __cmd.Replace("\n", "");
+                            string answer = s;
+                            answer = answer.Replace("\r", "");
+                            answer = answer.Replace("\n", "");
 
-                            _commPortClass.AddMessageInt(ClassError.infomessage_error, 1, "Answer  \"" + __cmd + "\"");
+                            _commPortClass.AddMessageInt(ClassError.infomessage_error, 1, "Answer  \"" + answer + "\"");
                             // An earlier partial chunk may have left the unexpected-answer error.
                             _strLastError = "";
                             break;
                         }
                         else
                         {
-                            string _cmd = s;
-                            _cmd = _cmd.Replace("\r", "");
-                            _cmd = _cmd.Replace("\n", "");
-                            _strLastError = string.Format(ModemInitter._ModemUnexpectedAnswer, _cmd, cmd);
+                            string answer = s;
+                            answer = answer.Replace("\r", "");
+                            answer = answer.Replace("\n", "");
+                            _strLastError = string.Format(ModemInitter._ModemUnexpectedAnswer, answer, cmd);
                         }
                     }
                     else
@@ -458,19 +458,19 @@ namespace CommunicationsNamespace
                         // also matches.
                         if (s.IndexOf(ans1) != -1)
                         {
-                            string __cmd = s;
-                            __cmd = __cmd.Replace("\r", "");
-                            __cmd = __cmd.Replace("\n", "");
+                            string answer = s;
+                            answer = answer.Replace("\r", "");
+                            answer = answer.Replace("\n", "");
 
-                            _commPortClass.AddMessageInt(ClassError.infomessage_error, 1, "Answer  \"" + __cmd + "\"");
+                            _commPortClass.AddMessageInt(ClassError.infomessage_error, 1, "Answer  \"" + answer + "\"");
                             break;
                         }
                         else
                         {
-                            string _cmd = s;
-                            _cmd = _cmd.Replace("\r", "");
-                            _cmd = _cmd.Replace("\n", "");
-                            _strLastError = _cmd;
+                            string answer = s;
+                            answer = answer.Replace("\r", "");
+                            answer = answer.Replace("\n", "");
+                            _strLastError = answer;
                             err = TypeError.fatal_error;
                             break;
                         }

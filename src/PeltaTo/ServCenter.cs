@@ -36,7 +36,7 @@ namespace PeltaTo
                 // after offset is logged, not thrown, and 0 is returned, so callers see nothing
                 // consumed.
                 _SerialNumVar = BitConverter.ToUInt32(buffer, offset + i);
-                i += Marshal.SizeOf((object)_SerialNumVar);
+                i += Marshal.SizeOf(_SerialNumVar);
                 if (i != Size)
                 {
                     logger.AddMessage(CommunicationsNamespace.ClassError.exception_error, 0, GetType().ToString() + " unexpected length");

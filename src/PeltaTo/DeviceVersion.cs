@@ -226,8 +226,7 @@ namespace PeltaTo
         /// </summary>
         public static int DoesItHave_IOut(DeviceVersion version)
         {
-            int i = ((version._Model >> 0) & 1);
-            return i;
+            return ((version._Model >> 0) & 1);
         }
         
         /// <summary>
@@ -235,8 +234,7 @@ namespace PeltaTo
         /// </summary>
         public static int DoesItHave_Archive(DeviceVersion version)
         {
-            int i = ((version._Model >> 1) & 1);
-            return i;
+            return ((version._Model >> 1) & 1);
         }
         
         /// <summary>

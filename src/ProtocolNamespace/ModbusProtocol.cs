@@ -757,18 +757,18 @@ namespace ProtocolNamespace
 			// in the remaining requests.
 			for(;regsR>0||regsW>0;)
 			{
-				if(regsR > maxSize-4)
+				if(regsR > maxSize-SERVICE_READ_0X48_REGISTERS)
 				{
-					regsR1 = (ushort)(maxSize-4);
+					regsR1 = (ushort)(maxSize-SERVICE_READ_0X48_REGISTERS);
 				}
 				else
 				{
 					regsR1 = regsR;
 				}
 				
-				if(regsW > maxSize-8)
+				if(regsW > maxSize-SERVICE_WRITE_0X48_REGISTERS)
 				{
-					regsW1 = (ushort)(maxSize-8);
+					regsW1 = (ushort)(maxSize-SERVICE_WRITE_0X48_REGISTERS);
 				}
 				else
 				{

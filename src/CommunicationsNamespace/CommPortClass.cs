@@ -201,7 +201,7 @@ namespace CommunicationsNamespace
 
 				int ex = Marshal.GetLastWin32Error();
 
-				if (ex == 0)
+				if (ex == ERROR_SUCCESS)
 				{
 					break;
 				}

@@ -410,7 +410,7 @@ namespace ProtocolNamespace
 			string errmes = "";
 			ushort correctlen = 0;
 			
-			errorcode = 0;
+			errorcode = no_error;
 			
 			// Bit 0x80 in the reply's function code marks an exception reply. Such a reply always
 			// ends in fatal_error, even when the code read is 0 and nothing is logged.

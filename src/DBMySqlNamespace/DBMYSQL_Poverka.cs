@@ -77,13 +77,13 @@ namespace DBMySqlNamespace
         }
 
         /// <summary>
-        /// Matches the serial against the index-1 column, cast to int as AddRecord stores it.
+        /// Matches the serial against the serial column, cast to int as AddRecord stores it.
         /// </summary>
         public tCode GetRecords(UInt32 serial, List<ResultAnalizer> analizers, ref string strerror)
         {
             string strQuery =
                 string.Format("SELECT * FROM `{0}`.`{1}` WHERE `{2}`='{3}'",
-                DataBaseName, DBMYSQL_PoverkaCommon.TableName, DBMYSQL_PoverkaCommon.StrColumnNames[1], (int)serial);
+                DataBaseName, DBMYSQL_PoverkaCommon.TableName, DBMYSQL_PoverkaCommon.StrColumnNames[(int)DBMYSQL_PoverkaCommon.tNames.serial], (int)serial);
             return GetRecordsInt(strQuery, analizers, ref strerror);
         }
 
@@ -99,8 +99,8 @@ namespace DBMySqlNamespace
             string strQuery =
                 string.Format("SELECT * FROM `{0}`.`{1}` WHERE `{2}` >= '{3}' AND `{4}` <= '{5}'",
                 DataBaseName, DBMYSQL_PoverkaCommon.TableName, 
-                DBMYSQL_PoverkaCommon.StrColumnNames[5], str1,
-                DBMYSQL_PoverkaCommon.StrColumnNames[5], str2);
+                DBMYSQL_PoverkaCommon.StrColumnNames[(int)DBMYSQL_PoverkaCommon.tNames.dateprint], str1,
+                DBMYSQL_PoverkaCommon.StrColumnNames[(int)DBMYSQL_PoverkaCommon.tNames.dateprint], str2);
             return GetRecordsInt(strQuery, analizers, ref strerror);
         }
 
@@ -112,9 +112,9 @@ namespace DBMySqlNamespace
             string strQuery =
                 string.Format("SELECT * FROM `{0}`.`{1}` WHERE `{2}`='{3}' AND `{4}` >= '{5}' AND `{6}` <= '{7}'",
                 DataBaseName, DBMYSQL_PoverkaCommon.TableName,
-                DBMYSQL_PoverkaCommon.StrColumnNames[1], (int)serial,
-                DBMYSQL_PoverkaCommon.StrColumnNames[5], str1,
-                DBMYSQL_PoverkaCommon.StrColumnNames[5], str2);
+                DBMYSQL_PoverkaCommon.StrColumnNames[(int)DBMYSQL_PoverkaCommon.tNames.serial], (int)serial,
+                DBMYSQL_PoverkaCommon.StrColumnNames[(int)DBMYSQL_PoverkaCommon.tNames.dateprint], str1,
+                DBMYSQL_PoverkaCommon.StrColumnNames[(int)DBMYSQL_PoverkaCommon.tNames.dateprint], str2);
             return GetRecordsInt(strQuery, analizers, ref strerror);
         }
 
@@ -132,9 +132,9 @@ namespace DBMySqlNamespace
 
             for (i = 0; i < analizers.Count; i++)
             {
-                strQuery = string.Format("SELECT * FROM `{0}`.`{1}` WHERE {2}={3}", DataBaseName, DBMYSQL_PoverkaCalibr.TableName, DBMYSQL_PoverkaCalibr.StrColumnNames[0], analizers[i].RecIdMySQL);
+                strQuery = string.Format("SELECT * FROM `{0}`.`{1}` WHERE {2}={3}", DataBaseName, DBMYSQL_PoverkaCalibr.TableName, DBMYSQL_PoverkaCalibr.StrColumnNames[(int)DBMYSQL_PoverkaCalibr.tNames.id], analizers[i].RecIdMySQL);
                 if ((ret = dbCalibr.GetRecords(strQuery, analizers[i], ref strerror)) != tCode.sql_ok) return ret;
-                strQuery = string.Format("SELECT * FROM `{0}`.`{1}` WHERE {2}={3}", DataBaseName, DBMYSQL_PoverkaValues.TableName, DBMYSQL_PoverkaValues.StrColumnNames[0], analizers[i].RecIdMySQL);
+                strQuery = string.Format("SELECT * FROM `{0}`.`{1}` WHERE {2}={3}", DataBaseName, DBMYSQL_PoverkaValues.TableName, DBMYSQL_PoverkaValues.StrColumnNames[(int)DBMYSQL_PoverkaValues.tNames.id], analizers[i].RecIdMySQL);
                 if ((ret = dbValues.GetRecords(strQuery, analizers[i], ref strerror)) != tCode.sql_ok) return ret;
             }
 

@@ -224,9 +224,9 @@ namespace DBAccessNamespace
                         param[(int)tNames.model] = (int)analizer.Version._Model;
                         param[(int)tNames.software] = (int)analizer.Version._Software;
                         param[(int)tNames.ioutFields] = (int)analizer.Version._IOUTFields;
-                        param[(int)tNames.conditions_temperature] = (Single)analizer.ConditionsTemperature;
-                        param[(int)tNames.conditions_pressure] = (Single)analizer.ConditionsPressure;
-                        param[(int)tNames.conditions_humidity] = (Single)analizer.ConditionsHumidity;
+                        param[(int)tNames.conditions_temperature] = analizer.ConditionsTemperature;
+                        param[(int)tNames.conditions_pressure] = analizer.ConditionsPressure;
+                        param[(int)tNames.conditions_humidity] = analizer.ConditionsHumidity;
                         param[(int)tNames.manufacturer] = analizer.Manufacturer;
                         param[(int)tNames.stateregister] = analizer.StateRegister;
                         param[(int)tNames.produced] = DBAccess.GetDateTime(analizer.Produced);

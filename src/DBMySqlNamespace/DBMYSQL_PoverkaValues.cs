@@ -268,21 +268,21 @@ namespace DBMySqlNamespace
                                         // leading values.
                                         if (operation < analizer.P.GetLength(0))
                                         {
-                                            analizer.P[operation,0] = (float)val1;
-                                            analizer.P[operation,1] = (float)val2;
+                                            analizer.P[operation,0] = val1;
+                                            analizer.P[operation,1] = val2;
                                         }
                                         break;
                                     case tValType.volume:
                                         if (operation < analizer.V.GetLength(0))
                                         {
-                                            analizer.V[operation, 0] = (float)val1;
-                                            analizer.V[operation, 1] = (float)val2;
+                                            analizer.V[operation, 0] = val1;
+                                            analizer.V[operation, 1] = val2;
                                         }
                                         break;
                                     case tValType.iout:
                                         if (operation < analizer.IOut.Length)
                                         {
-                                            analizer.IOut[operation] = (float)val1;
+                                            analizer.IOut[operation] = val1;
                                         }
                                         break;
                                 }

@@ -56,7 +56,7 @@ namespace ARSHINFormatExporter
                     var data = dataArray[i];
                     // Device versions with current output are the only ones that keep the B7-80
                     // entries in the instrument list below.
-                    bool dopEeprom = PeltaTo.DeviceVersion.DoesItHave_IOut(data.PoverkaData.Results.Version) != 0;
+                    bool hasIOut = PeltaTo.DeviceVersion.DoesItHave_IOut(data.PoverkaData.Results.Version) != 0;
                     arg.RegisterNumber = registerNumber;
                     arg.SerialNumber = string.Format("{0}", IkarusClass.MakeStr_Serial(data.PoverkaData.Results.Version._SerialNumVar));
                     arg.DeviceName = string.Format("{0}", IkarusClass.MakeStr_DeviceName(data.PoverkaData.Results.Version));
@@ -92,7 +92,7 @@ namespace ARSHINFormatExporter
                         // are different characters.
                         int pos1 = mi.IndexOf("B7-80");
                         int pos2 = mi.IndexOf("В7-80");
-                        if ((pos1 != -1 || pos2 != -1) && !dopEeprom)
+                        if ((pos1 != -1 || pos2 != -1) && !hasIOut)
                             continue;
                         var miArg = new ProgramArguments_One.ProgramArguments_One_Mi(parameters._Mis[k].Mi);
                         miArg.CopyFrom(parameters._Mis[k]);

@@ -146,7 +146,7 @@ namespace ARSHINFormatExporter
             try
             {
                 ProgramArguments args = new ProgramArguments();
-                ProgramArguments args1 = new ProgramArguments();
+                ProgramArguments dayArgs = new ProgramArguments();
                 if (Prepare(args, dataArray, parameters, metrologistLastName))
                 {
                     if (args.Arguments.Count > 0)
@@ -159,13 +159,13 @@ namespace ARSHINFormatExporter
                         // has gone into a day group.
                         while ((count = args.Arguments.Count) > 0)
                         {
-                            args1.Arguments.Clear();
-                            args1.Arguments.Add(args.Arguments[count - 1]);
+                            dayArgs.Arguments.Clear();
+                            dayArgs.Arguments.Add(args.Arguments[count - 1]);
                             args.Arguments.RemoveAt(count - 1);
                             // After this count equals the remaining list length, so the scan below
                             // starts at the last remaining entry.
                             count--;
-                            DateTime dt = args1.Arguments[0].VerificationDate;
+                            DateTime dt = dayArgs.Arguments[0].VerificationDate;
                             if (args.Arguments.Count > 0)
                             {
                                 // The scan runs backwards so that RemoveAt(i) only shifts entries
@@ -178,7 +178,7 @@ namespace ARSHINFormatExporter
                                     bool ok = dt.Year == dt1.Year && dt.Month == dt1.Month && dt.Day == dt1.Day;
                                     if (ok)
                                     {
-                                        args1.Arguments.Add(args.Arguments[i]);
+                                        dayArgs.Arguments.Add(args.Arguments[i]);
                                         args.Arguments.RemoveAt(i);
                                     }
                                 }
@@ -188,7 +188,7 @@ namespace ARSHINFormatExporter
                             // The name is devType_YYYYMMDD.xml, with month and day padded to two
                             // digits; month 3, day 5 gives "0305".
                             string OutputFileName = string.Format("{0}\\{1}_{2}{3}{4}.xml", ArshinDir, devType, dt.Year.ToString("D2"), dt.Month.ToString("D2"), dt.Day.ToString("D2"));
-                            args1.Serialize(tmpTextFile);
+                            dayArgs.Serialize(tmpTextFile);
                             if (ConvertToXML(tmpTextFile, OutputFileName, ExporterFile))
                                 NamesCount++;
                             // A failed delete is ignored; the next group overwrites the file

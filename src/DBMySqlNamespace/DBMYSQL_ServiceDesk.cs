@@ -92,7 +92,7 @@ namespace DBMySqlNamespace
             public void Clear()
             {
                 _id = 0;
-                _prodtype = -1;
+                _prodtype = (int)tProductType.None_ProductType;
                 _serial = 0;
                 _company = "";
             }

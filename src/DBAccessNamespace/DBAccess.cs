@@ -95,7 +95,7 @@ namespace DBAccessNamespace
                         // first provider's error even when the second attempt succeeds. Callers
                         // must test the returned code, not strerror.
                         strerror = "Ошибка при попытке открытия базы данных (тип1, DBAccess::Connect): " + e1.Message;
-                        AddExceptionToLogger(base.GetType().ToString() + ": " + strerror);
+                        AddExceptionToLogger(GetType().ToString() + ": " + strerror);
                         code = tCode.sql_fail;
                     }
                     catch (Exception e2)
@@ -113,7 +113,7 @@ namespace DBAccessNamespace
                         if (i == count - 1)
                         {
                             strerror = "Ошибка при попытке открытия базы данных (тип2, DBAccess::Connect): " + e2.Message;
-                            AddExceptionToLogger(base.GetType().ToString() + ": " + strerror);
+                            AddExceptionToLogger(GetType().ToString() + ": " + strerror);
                             code = tCode.sql_fail;
                         }
                     }
@@ -138,12 +138,12 @@ namespace DBAccessNamespace
                 catch (OleDbException e1)
                 {
                     strerror = "Ошибка при попытке закрытия базы данных (тип1, DBAccess::Disconnect): " + e1.Message;
-                    AddExceptionToLogger(base.GetType().ToString() + ": " + strerror);
+                    AddExceptionToLogger(GetType().ToString() + ": " + strerror);
                 }
                 catch (Exception e2)
                 {
                     strerror = "Ошибка при попытке закрытия базы данных (тип2, DBAccess::Disconnect): " + e2.Message;
-                    AddExceptionToLogger(base.GetType().ToString() + ": " + strerror);
+                    AddExceptionToLogger(GetType().ToString() + ": " + strerror);
                 }
                 // Cleared even if Close threw, so the next Check always reconnects from scratch.
                 _conn = null;
@@ -176,13 +176,13 @@ namespace DBAccessNamespace
                 catch (OleDbException e1)
                 {
                     strerror = "Ошибка при проверке соединения с базой данных (тип1, DBAccess::Check): " + e1.Message;
-                    AddExceptionToLogger(base.GetType().ToString() + ": " + strerror);
+                    AddExceptionToLogger(GetType().ToString() + ": " + strerror);
                     return false;
                 }
                 catch (Exception e2)
                 {
                     strerror = "Ошибка при проверке соединения с базой данных (тип2, DBAccess::Check): " + e2.Message;
-                    AddExceptionToLogger(base.GetType().ToString() + ": " + strerror);
+                    AddExceptionToLogger(GetType().ToString() + ": " + strerror);
                     return false;
                 }
             }

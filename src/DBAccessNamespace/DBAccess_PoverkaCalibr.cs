@@ -91,7 +91,7 @@ namespace DBAccessNamespace
         public tCode AddRecord(ResultAnalizer analizer, uint recid, ref string strerror)
         {
             int i;
-            string strIt = "";
+            string strQuery = "";
             string strNames = "";
             string strValues = "";
             tCode result = tCode.sql_fail;
@@ -140,10 +140,10 @@ namespace DBAccessNamespace
                                 strValues += "@" + StrColumnNames[i];
                             }
                         }
-                        strIt = string.Format("INSERT INTO {0} ({1}) VALUES({2})", TableName, strNames, strValues);
+                        strQuery = string.Format("INSERT INTO {0} ({1}) VALUES({2})", TableName, strNames, strValues);
 
                         command.Connection = _access.Connection;
-                        command.CommandText = strIt;
+                        command.CommandText = strQuery;
 
                         // This runs on the values before they are bound, after the SQL text is
                         // already built.

@@ -82,7 +82,7 @@ namespace DBAccessNamespace
         {
             int i;
             int k;
-            string strIt = "";
+            string strQuery = "";
             string strNames = "";
             string strValues = "";
             tCode result = tCode.sql_fail;
@@ -104,10 +104,10 @@ namespace DBAccessNamespace
                             strNames += "[" + StrColumnNames[i] + "]";
                             strValues += "@" + StrColumnNames[i];
                         }
-                        strIt = string.Format("INSERT INTO {0} ({1}) VALUES({2})", TableName, strNames, strValues);
+                        strQuery = string.Format("INSERT INTO {0} ({1}) VALUES({2})", TableName, strNames, strValues);
 
                         command.Connection = _access.Connection;
-                        command.CommandText = strIt;
+                        command.CommandText = strQuery;
 
                         // recid and the serial number are cast to int because the columns are
                         // 32-bit INTEGER. GetRecords casts back through uint, which restores the

@@ -29,7 +29,7 @@ namespace ZendaVex
             _temperatute = DefaultTemperatute;
             _pressure = DefaultPressure;
             _humidity = DefaultHumidity;
-            _rcorrection = 0;
+            _rcorrection = DefaultRCorrection;
         }
 
         public float Temperatute

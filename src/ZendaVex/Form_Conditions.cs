@@ -214,35 +214,35 @@ namespace ZendaVex
         // Allowed ranges are inclusive: temperature 18–28, pressure 84–106 kPa, humidity at most
         // 80 with no lower bound, R correction ±0.1 Ohm. Only the first failing value is reported,
         // and the dialog stays open.
-        if (values.Temperatute < 18F || values.Temperatute > 28F)
+        if (values.Temperatute < Conditions.TemperatuteMin || values.Temperatute > Conditions.TemperatuteMax)
         {
           str = String.Format("Значение температуры выходит за разрешенный диапазон \"{0}...{1}\"",
-            FloatFormatter.Set(18F, "0.##"),
-            FloatFormatter.Set(28F, "0.##"));
+            FloatFormatter.Set(Conditions.TemperatuteMin, "0.##"),
+            FloatFormatter.Set(Conditions.TemperatuteMax, "0.##"));
           MessageBox.Show(str, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
           return;
         }
-        if (values.Pressure < 84F || values.Pressure > 106F)
+        if (values.Pressure < Conditions.PressureMin || values.Pressure > Conditions.PressureMax)
         {
           str = String.Format("Значение давления выходит за разрешенный диапазон \"{0}...{1}\"",
-            FloatFormatter.Set(84F, "0.##"),
-            FloatFormatter.Set(106F, "0.##"));
+            FloatFormatter.Set(Conditions.PressureMin, "0.##"),
+            FloatFormatter.Set(Conditions.PressureMax, "0.##"));
           MessageBox.Show(str, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
           return;
         }
-        if (values.Humidity > 80F)
+        if (values.Humidity > Conditions.HumidityMax)
         {
           str = String.Format("Значение влажности выходит за разрешенный диапазон \"не более {0}\"",
-            FloatFormatter.Set(80F, "0.##"));
+            FloatFormatter.Set(Conditions.HumidityMax, "0.##"));
           MessageBox.Show(str, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
           return;
         }
 
-        if (values.RCorrection < -0.1F || values.RCorrection > 0.1F)
+        if (values.RCorrection < -Conditions.RCorrectionDelta || values.RCorrection > Conditions.RCorrectionDelta)
         {
           str = String.Format("Значение поправки сопротивления выходит за разрешенный диапазон \"{0}...{1}\"",
-            FloatFormatter.Set(-0.1F, "0.###"),
-            FloatFormatter.Set(0.1F, "0.###"));
+            FloatFormatter.Set(-Conditions.RCorrectionDelta, "0.###"),
+            FloatFormatter.Set(Conditions.RCorrectionDelta, "0.###"));
           MessageBox.Show(str, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
           return;
         }

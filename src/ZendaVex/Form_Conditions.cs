@@ -6,7 +6,7 @@ using CommonNamespace;
 namespace ZendaVex
 {
   /// <summary>
-  /// Edits the Conditions object given to it, which Settings returns after the dialog closes.
+  /// Edits the Conditions object given to it, which Conditions returns after the dialog closes.
   /// </summary>
   public class Form_Conditions : Form
   {
@@ -164,8 +164,8 @@ namespace ZendaVex
       this.ShowInTaskbar = false;
       this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
       this.Text = "Условия поверки";
-      this.Load += new System.EventHandler(this.FormPeerSettings_Load);
-      this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form_Settings_KeyDown);
+      this.Load += new System.EventHandler(this.Form_Conditions_Load);
+      this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form_Conditions_KeyDown);
       this.ResumeLayout(false);
       this.PerformLayout();
     }
@@ -177,7 +177,7 @@ namespace ZendaVex
       m_conditions = conditions;
       InitializeComponent();
     }
-    public Conditions Settings
+    public Conditions Conditions
     {
       get
       {
@@ -190,10 +190,10 @@ namespace ZendaVex
     }
 
     /// <summary>
-    /// Fields are filled on Load, so a Conditions object assigned through Settings before the
+    /// Fields are filled on Load, so a Conditions object assigned through Conditions before the
     /// dialog is shown is the one displayed.
     /// </summary>
-    private void FormPeerSettings_Load(object sender, EventArgs e)
+    private void Form_Conditions_Load(object sender, EventArgs e)
     {
       SetValues();
     }
@@ -272,7 +272,7 @@ namespace ZendaVex
         MessageBox.Show(ex.Message, "Исключение", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
       }
     }
-    private void Form_Settings_KeyDown(object sender, KeyEventArgs e)
+    private void Form_Conditions_KeyDown(object sender, KeyEventArgs e)
     {
       if (e.KeyCode == Keys.Escape)
       {

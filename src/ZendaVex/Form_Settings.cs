@@ -131,7 +131,7 @@ namespace ZendaVex
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void FormPeerSettings_Load(object sender, EventArgs e)
+        private void Form_Settings_Load(object sender, EventArgs e)
         {
             SetValues();
         }
@@ -941,7 +941,7 @@ namespace ZendaVex
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Настройки";
-            this.Load += new System.EventHandler(this.FormPeerSettings_Load);
+            this.Load += new System.EventHandler(this.Form_Settings_Load);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form_Settings_KeyDown);
             this.groupBoxDbParams.ResumeLayout(false);
             this.groupBoxDbParams.PerformLayout();

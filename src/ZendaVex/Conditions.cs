@@ -70,8 +70,7 @@ namespace ZendaVex
         /// </summary>
         public static Conditions Load(string filename)
         {
-            Conditions _cond = (Conditions)CommonNamespace.Serializer.Load(typeof(Conditions), filename);
-            return _cond;
+            return (Conditions)CommonNamespace.Serializer.Load(typeof(Conditions), filename);
         }
 
         public bool Save(string filename)

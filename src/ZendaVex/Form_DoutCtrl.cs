@@ -64,7 +64,7 @@ namespace ZendaVex
                 this.textUstavkaMax.Text = FloatFormatter.Set(_tunes.UstavkaMax);
                 // A Mode outside the list throws ArgumentOutOfRangeException after both setpoints
                 // are already shown. The message box reports it and the caller is not told.
-                this.comboMode.SelectedIndex = (int)_tunes.Mode;
+                this.comboMode.SelectedIndex = _tunes.Mode;
             }
             catch (Exception e)
             {

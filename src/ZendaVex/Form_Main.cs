@@ -2004,10 +2004,7 @@ namespace ZendaVex
         }
         private byte[] Help_GetFileBinary()
         {
-            byte[] buffer = null;
-
-            buffer = ZendaVex.Properties.Resources.CyroVia;
-            return buffer;
+            return ZendaVex.Properties.Resources.CyroVia;
         }
         private void Help_CheckFileExists(string path, byte[] fileBinary)
         {
@@ -2019,8 +2016,7 @@ namespace ZendaVex
                 {
                     using (System.IO.BinaryWriter fw = new System.IO.BinaryWriter(System.IO.File.Open(path, System.IO.FileMode.CreateNew)))
                     {
-                        byte[] buffer = fileBinary;
-                        fw.Write(buffer, 0, (int)buffer.Length);
+                        fw.Write(fileBinary, 0, fileBinary.Length);
                         fw.Flush();
                     }
                 }

@@ -900,7 +900,7 @@ namespace ZendaVex
             // from the verification date by more than this in either direction. For example,
             // produced on the 1st and verified on the 10th of the same month is 9 days, so it is
             // listed; a 3-day gap is not.
-            TimeSpan TIMESPAN_TOTAL_SECS = new TimeSpan(7, 0, 0, 0, 0);
+            TimeSpan TIMESPAN_PRODUCED_LIMIT = new TimeSpan(7, 0, 0, 0, 0);
 
             if (gn == null)
             {
@@ -920,7 +920,7 @@ namespace ZendaVex
                     {
                         ts = data.PoverkaData.Results.PoverkaDate - data.PoverkaData.Results.Produced;
                     }
-                    if (ts > TIMESPAN_TOTAL_SECS)
+                    if (ts > TIMESPAN_PRODUCED_LIMIT)
                     {
                         if (!strerr.Equals(""))
                         {

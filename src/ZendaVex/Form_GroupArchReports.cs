@@ -232,7 +232,7 @@ namespace ZendaVex
     {
       int n;
       String str = "";
-      String str1 = "";
+      String digits = "";
 
       // Text set by this class's own code runs with _editSerial raised, so the change neither
       // re-filters nor restarts the scanner timer.
@@ -244,17 +244,17 @@ namespace ZendaVex
       for (n = 0; n < str.Length; n++)
       {
         char c = str[n];
-        if (c >= '0' && c <= '9') str1 += c;
+        if (c >= '0' && c <= '9') digits += c;
       }
 
       // Setting Text raises TextChanged again with the filtered string, and that second pass arms
       // the timer, so this pass returns. For example "12a3" becomes "123".
-      if (!str.Equals(str1))
+      if (!str.Equals(digits))
       {
         // The dropped characters were just typed or pasted before the caret, so the caret moves
         // back by their count and typing goes on where it was.
-        n = textSerial.SelectionStart - (str.Length - str1.Length);
-        textSerial.Text = str1;
+        n = textSerial.SelectionStart - (str.Length - digits.Length);
+        textSerial.Text = digits;
         textSerial.SelectionStart = Math.Max(n, 0);
         return;
       }

@@ -290,8 +290,8 @@ namespace ZendaVex
             int i;
             // The current choices are read before Items.Clear so the same ports can be reselected
             // after the refresh.
-            string com1 = comboComm.Text;
-            string com6 = comboCommSks6.Text;
+            string prevComm = comboComm.Text;
+            string prevCommSks6 = comboCommSks6.Text;
             string[] serialPortNames = null;
 
             comboComm.Items.Clear();
@@ -312,8 +312,8 @@ namespace ZendaVex
                     comboCommSks6.Items.Add(serialPortNames[i]);
                 }
             }
-            SetComm(comboComm, com1);
-            SetComm(comboCommSks6, com6);
+            SetComm(comboComm, prevComm);
+            SetComm(comboCommSks6, prevCommSks6);
         }
 
         /// <summary>

@@ -417,11 +417,11 @@ namespace ZendaVex
             // class-wide timeout and retry count are left unchanged.
             switch (cmd.Cmd)
             {
-                case 0:
-                case 1:
-                case 7:
-                case 10:
-                case 0x8000:
+                case (ushort)PeltaTo.ServiceCmd.Type.poverka_start_cmd:
+                case (ushort)PeltaTo.ServiceCmd.Type.poverka_end_cmd:
+                case (ushort)PeltaTo.ServiceCmd.Type.set_datetime_service_cmd:
+                case (ushort)PeltaTo.ServiceCmd.Type.reset_archive_cmd:
+                case (ushort)PeltaTo.ServiceCmd.Type.total_erase_archive_service_cmd:
                     if (repeatTout < 20000)
                     {
                         repeatTout = 20000;
@@ -886,7 +886,7 @@ namespace ZendaVex
             {
                 PeltaTo.ServiceCmd cmd = new PeltaTo.ServiceCmd();
                 cmd.Clear();
-                cmd.Cmd = 0x7FFF;
+                cmd.Cmd = (ushort)PeltaTo.ServiceCmd.Type.disable_kalibr_service_cmd;
                 cmd.Chrono.FromDateTime(DateTime.Now);
                 if ((err = this.WriteServiceCmd(cmd, true, ref errcode)) != CommunicationsNamespace.TypeError.no_error)
                 {

@@ -323,7 +323,7 @@ namespace ZendaVex
                     this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Успешно...");
                     // Any device type other than 0x1705 stops the run before the version callback
                     // is fired.
-                    if (this._version._DeviceType != 0x1705)
+                    if (this._version._DeviceType != (ushort)DeviceVersion.tDevices.IKARUSPLUS)
                     {
                         this._formMain.MyMessageBox("Подключенное устройство не является устройством заданного типа!", "Предупреждение", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         return TypeError.fatal_error;

@@ -187,31 +187,31 @@ namespace ZendaVex
             string ret = "";
             switch (errorcode)
             {
-                case (byte)ProtocolNamespace.ModbusProtocol.illegal_function:
+                case ProtocolNamespace.ModbusProtocol.illegal_function:
                     ret = "Недопустимая функция ModBus!";
                     break;
-                case (byte)ProtocolNamespace.ModbusProtocol.illegal_data_address:
+                case ProtocolNamespace.ModbusProtocol.illegal_data_address:
                     ret = "Недопустимый адрес в запросе!";
                     break;
-                case (byte)ProtocolNamespace.ModbusProtocol.illegal_data_value:
+                case ProtocolNamespace.ModbusProtocol.illegal_data_value:
                     ret = "Недопустимые значения в поле данных запроса!";
                     break;
-                case (byte)ProtocolNamespace.ModbusProtocol.slave_device_failure:
+                case ProtocolNamespace.ModbusProtocol.slave_device_failure:
                     ret = "Устройство не может выполнить операцию!";
                     break;
-                case (byte)ProtocolNamespace.ModbusProtocol.acknowledge:
+                case ProtocolNamespace.ModbusProtocol.acknowledge:
                     ret = "Устройство уведомило о том, что запрос обработан, но выполнение займет длительное время!";
                     break;
-                case (byte)ProtocolNamespace.ModbusProtocol.slave_device_busy:
+                case ProtocolNamespace.ModbusProtocol.slave_device_busy:
                     ret = "Запрос не может быть обработан сейчас, повторите запрос позднее!";
                     break;
-                case (byte)ProtocolNamespace.ModbusProtocol.memory_parity_error:
+                case ProtocolNamespace.ModbusProtocol.memory_parity_error:
                     ret = "Обнаружена ошибка четности при чтении памяти!";
                     break;
-                case (byte)ProtocolNamespace.ModbusProtocol.gateway_path_anavalible:
+                case ProtocolNamespace.ModbusProtocol.gateway_path_anavalible:
                     ret = "Gateway path anavalible!";
                     break;
-                case (byte)ProtocolNamespace.ModbusProtocol.gateway_target_device_failure_to_responde:
+                case ProtocolNamespace.ModbusProtocol.gateway_target_device_failure_to_responde:
                     ret = "Gateway target device failure to responde!";
                     break;
                 case 0:
@@ -316,7 +316,7 @@ namespace ZendaVex
             }
             //Читаем буфер
             this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Чтение информации о приборе...");
-            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_03), (ushort)ADDR_VERSION, (ushort)(this._version.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, ProtocolNamespace.ModbusProtocol.FUNCTION_03, ADDR_VERSION, (ushort)(this._version.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
             {
                 if (this._version.FromBuffer(buf, 0, this._transmitChanel) == this._version.Size)
                 {
@@ -364,7 +364,7 @@ namespace ZendaVex
             }
             //Читаем буфер
             this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Чтение калибровок...");
-            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_03), (ushort)ADDR_KALIBR, (ushort)(this._kalibr.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, ProtocolNamespace.ModbusProtocol.FUNCTION_03, ADDR_KALIBR, (ushort)(this._kalibr.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
             {
                 if (this._kalibr.FromBuffer(buf, 0, this._transmitChanel) == this._kalibr.Size)
                 {
@@ -436,7 +436,7 @@ namespace ZendaVex
             }
             //Записываем буфер
             this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Запись служебной команды...");
-            if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, repeatTout, repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_10), (ushort)ADDR_SERVICE_CMD, (ushort)(cmd.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, 0, ref errorcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, repeatTout, repeatCnt, this._transmitChanel._worker._buf, this._netAddr, ProtocolNamespace.ModbusProtocol.FUNCTION_10, ADDR_SERVICE_CMD, (ushort)(cmd.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, 0, ref errorcode, this._extErrors)) == TypeError.no_error)
             {
                 this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Успешно...");
             }
@@ -484,7 +484,7 @@ namespace ZendaVex
             {
                 this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Чтение текущих...");
             }
-            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_03), (ushort)(ADDR_CURRENT), (ushort)(record.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, ProtocolNamespace.ModbusProtocol.FUNCTION_03, ADDR_CURRENT, (ushort)(record.Size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
             {
                 if (record.FromBuffer(buf, 0, this._transmitChanel) == record.Size)
                 {
@@ -1010,7 +1010,7 @@ namespace ZendaVex
             byte[] buf;
             buf = new byte[size];
             this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Чтение настроек...");
-            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_03), (ushort)(ADDR_TUNES), (ushort)(size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
+            if ((ret = ProtocolNamespace.ModbusProtocol.ReadModbus_03_04(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, ProtocolNamespace.ModbusProtocol.FUNCTION_03, ADDR_TUNES, (ushort)(size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, ref errcode, this._extErrors)) == TypeError.no_error)
             {
                 if (tunes.FromBuffer(buf, 0, this._transmitChanel, this._version._Software) == size)
                 {
@@ -1090,7 +1090,7 @@ namespace ZendaVex
                         this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Запись настроек...");
                         msg++;
                     }
-                    if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, (byte)(ProtocolNamespace.ModbusProtocol.FUNCTION_10), (ushort)(this._tunesOffsets[i]._addr), (ushort)(this._tunesOffsets[i]._size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, (ushort)(offs), ref errcode, this._extErrors)) == TypeError.no_error)
+                    if ((ret = ProtocolNamespace.ModbusProtocol.WriteModbus_10(this._transmitChanel._worker._transmitProtocol, this._protoType, this._repeatTout, this._repeatCnt, this._transmitChanel._worker._buf, this._netAddr, ProtocolNamespace.ModbusProtocol.FUNCTION_10, this._tunesOffsets[i]._addr, (ushort)(this._tunesOffsets[i]._size / BaseValueNamespace.Consts.MODBUS_BYTE_IN_REG), buf, (ushort)(offs), ref errcode, this._extErrors)) == TypeError.no_error)
                     {
                         this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, "Успешно...");
                     }

@@ -518,7 +518,7 @@ namespace ZendaVex
             int imax = 10;// максимальное время измерения
             int ia;
             //Текущие
-            PeltaTo.Current record_current1 = new PeltaTo.Current();
+            PeltaTo.Current record_current0 = new PeltaTo.Current();
             CommunicationsNamespace.TypeError ret = TypeError.fatal_error;
             //
             byte errcode = 0;
@@ -583,11 +583,11 @@ namespace ZendaVex
                     }
                 }
                 //Чтение α0 и D0
-                if ((ret = this.ReadCurrent(record_current1, true)) != TypeError.no_error)
+                if ((ret = this.ReadCurrent(record_current0, true)) != TypeError.no_error)
                 {
                     return ret;
                 }
-                // record_current1 now holds this step's baseline. It is read after the current is
+                // record_current0 now holds this step's baseline. It is read after the current is
                 // set and before the pulses start, so the difference taken later covers only this
                 // step's measuring window.
                 if (this._stop)
@@ -628,7 +628,7 @@ namespace ZendaVex
                 // device's running total; the analyser receives these differences.
                 for (j = 0; j < this._currentRecs[i]._vintegral.Length; j++)
                 {
-                    this._currentRecs[i]._vintegral[j] = this._currentRecs[i]._vintegral[j] - record_current1._vintegral[j];
+                    this._currentRecs[i]._vintegral[j] = this._currentRecs[i]._vintegral[j] - record_current0._vintegral[j];
                 }
             }
             if (this._stop)

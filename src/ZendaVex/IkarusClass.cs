@@ -1034,7 +1034,7 @@ namespace ZendaVex
             int msg = 0;
             int size = (this._version._Software < DeviceVersion.VERSION_0x0201) ? tunes.Size_less0201 : tunes.Size_more0201;
             byte errcode = 0;
-            PeltaTo.Tunes tunes1 = new PeltaTo.Tunes();
+            PeltaTo.Tunes tunes_read = new PeltaTo.Tunes();
             CommunicationsNamespace.TypeError ret = TypeError.no_error;
             byte[] buf, buf_read;
             buf = new byte[size];
@@ -1045,11 +1045,11 @@ namespace ZendaVex
                 this._transmitChanel.AddMessage(ClassError.infomessage_error, 0, string.Format("Ошибка при подготовке настроек ({0} - unexpected length)", tunes.GetType()));
             }
             // The live settings are read first, so only ranges that actually differ get written.
-            if ((ret = ReadTunes(tunes1)) != TypeError.no_error)
+            if ((ret = ReadTunes(tunes_read)) != TypeError.no_error)
             {
                 return ret;
             }
-            tunes1.ToBuffer(buf_read, 0, this._transmitChanel, this._version._Software);
+            tunes_read.ToBuffer(buf_read, 0, this._transmitChanel, this._version._Software);
             // Every range in _tunesOffsets must lie inside the block ReadTunes reads from
             // ADDR_TUNES. If nothing differs, there is no authorization and no write, and the
             // method returns no_error.

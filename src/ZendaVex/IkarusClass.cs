@@ -271,8 +271,6 @@ namespace ZendaVex
         {
             WorkCmd cmd = GetCmd_Reset();
             CommunicationsNamespace.TypeError err = CommunicationsNamespace.TypeError.fatal_error;
-            //Время
-            PeltaTo.ServiceCmd service_cmd = new PeltaTo.ServiceCmd();
             //Текущие
             if ((err = UpdateData()) != CommunicationsNamespace.TypeError.no_error)
             {

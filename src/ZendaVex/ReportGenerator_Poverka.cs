@@ -358,10 +358,7 @@ namespace ZendaVex
 
             float Width = 210 * mul;
             float Height = 297 * mul;
-            float HeaderHeight = 80.0f * mul;
-            float MarginWidth = 10.0f * mul;
 
-            float TableColumnCaptionWidth = 40.0f * mul;
             float YOffset;
 
             // Passed on as isblank. False means measured values, dates and serial numbers are
@@ -384,15 +381,12 @@ namespace ZendaVex
             Boolean _DoesItHave_IOut = DeviceVersion.DoesItHave_IOut(reportData.Results.Version) == 1;
 
             Pen debugFramePen = null;
-            Font headerFont = null;
             Bitmap destBitmap = null;
             Graphics destGraphics = null;
 
             List<IReportPrimitive> paintObjects = new List<IReportPrimitive>();
 
             RectangleF reportRect = new RectangleF(0, 0, 190 * mul, 280 * mul);
-            RectangleF realRect = new RectangleF();
-            realRect = RectangleF.Empty;
             reportRect.Offset((Width - reportRect.Width) / 2, (Height - reportRect.Height) / 2);
 
             try
@@ -534,8 +528,6 @@ namespace ZendaVex
                 // the failure, possibly just the white background.
                 if (destGraphics != null)
                     destGraphics.Dispose();
-                if (headerFont != null)
-                    headerFont.Dispose();
                 DeleteInstruments();
                 GC.Collect();
             }

@@ -363,7 +363,7 @@ namespace ZendaVex
 
             // Passed on as isblank. False means measured values, dates and serial numbers are
             // printed; true replaces them with blanks.
-            bool prn = false;
+            bool isblank = false;
 
             CreateInstruments(mul);
 
@@ -480,11 +480,11 @@ namespace ZendaVex
                 }
                 else
                 {
-                    YOffset += PrintReportHeader_Rostest(strbadchanels, reportData, YOffset, g, reportRect, paintObjects, mul, destGraphics, debugFramePen, strOwner, formNumber, poverkaUnits, prn);
+                    YOffset += PrintReportHeader_Rostest(strbadchanels, reportData, YOffset, g, reportRect, paintObjects, mul, destGraphics, debugFramePen, strOwner, formNumber, poverkaUnits, isblank);
                     YOffset += 3.5f * mul;
                 }
 
-                YOffset += PrintReport_MainBody(strbadchanels, reportData, YOffset, g, reportRect, paintObjects, mul, destGraphics, debugFramePen, prn);
+                YOffset += PrintReport_MainBody(strbadchanels, reportData, YOffset, g, reportRect, paintObjects, mul, destGraphics, debugFramePen, isblank);
                 // A fixed 2.5 mm, not scaled by mul, like the other 2.5 and 5 gaps added below.
                 YOffset += 2.5f;
 
@@ -495,7 +495,7 @@ namespace ZendaVex
                 }
                 else
                 {
-                    YOffset += PrintConclusion_Rostest(strbadchanels, reportData, YOffset, g, reportRect, paintObjects, mul, destGraphics, debugFramePen, prn);
+                    YOffset += PrintConclusion_Rostest(strbadchanels, reportData, YOffset, g, reportRect, paintObjects, mul, destGraphics, debugFramePen, isblank);
                 }
 
                 // Kept in its own try so that a failure while building the coefficient table still

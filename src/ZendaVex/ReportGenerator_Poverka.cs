@@ -561,15 +561,15 @@ namespace ZendaVex
             // X4 prints the checksum as four upper-case hex digits, zero-padded, e.g. 0xAB as
             // "00AB".
             s_str = String.Format("КАЛИБРОВОЧНЫЕ КОЭФФИЦИЕНТЫ (КСК {0})", reportData.Results.Version._CrcKalibr.ToString("X4"));
-            SizeF iired_all = memDc.MeasureString(s_str, m_headerFont);
-            paintRect = new RectangleF(x, y, reportRect.Width, iired_all.Height + m_VOffset);
+            SizeF textSize = memDc.MeasureString(s_str, m_headerFont);
+            paintRect = new RectangleF(x, y, reportRect.Width, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, m_headerFont, m_textBrush, paintRect, m_centerFormat, debugFramePen);
             paintObjects.Add(p_text);
             y += paintRect.Height;
 
             s_str = "Входные токи:";
-            iired_all = memDc.MeasureString(s_str, m_textFont);
-            paintRect = new RectangleF(x, y, reportRect.Width, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, m_textFont);
+            paintRect = new RectangleF(x, y, reportRect.Width, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, m_textFont, m_textBrush, paintRect, m_leftFormat, debugFramePen);
             paintObjects.Add(p_text);
             y += paintRect.Height;
@@ -577,7 +577,7 @@ namespace ZendaVex
             paintRect.X = x;
             paintRect.Y = y;
             paintRect.Width = col1Width;
-            paintRect.Height = iired_all.Height + m_VOffset;
+            paintRect.Height = textSize.Height + m_VOffset;
             s_str = "№";
             p_text = new ReportPrimitive_Text(s_str, m_textFont, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
@@ -598,7 +598,7 @@ namespace ZendaVex
                 paintRect.X = x;
                 paintRect.Y = y;
                 paintRect.Width = col1Width;
-                paintRect.Height = iired_all.Height + m_VOffset;
+                paintRect.Height = textSize.Height + m_VOffset;
                 s_str = String.Format("I{0}", j + 1);
                 p_text = new ReportPrimitive_Text(s_str, m_textFont, m_textBrush, paintRect, m_centerFormat, m_tablePen);
                 paintObjects.Add(p_text);
@@ -622,8 +622,8 @@ namespace ZendaVex
                 paintRect.X = x;
                 paintRect.Y = y;
                 s_str = "Выходной ток:";
-                iired_all = memDc.MeasureString(s_str, m_textFont);
-                paintRect = new RectangleF(x, y, reportRect.Width, iired_all.Height + m_VOffset);
+                textSize = memDc.MeasureString(s_str, m_textFont);
+                paintRect = new RectangleF(x, y, reportRect.Width, textSize.Height + m_VOffset);
                 p_text = new ReportPrimitive_Text(s_str, m_textFont, m_textBrush, paintRect, m_leftFormat, debugFramePen);
                 paintObjects.Add(p_text);
                 y += paintRect.Height;
@@ -631,7 +631,7 @@ namespace ZendaVex
                 paintRect.X = x;
                 paintRect.Y = y;
                 paintRect.Width = col1Width;
-                paintRect.Height = iired_all.Height + m_VOffset;
+                paintRect.Height = textSize.Height + m_VOffset;
                 s_str = "№";
                 p_text = new ReportPrimitive_Text(s_str, m_textFont, m_textBrush, paintRect, m_centerFormat, m_tablePen);
                 paintObjects.Add(p_text);
@@ -702,10 +702,10 @@ namespace ZendaVex
             y = yOffset;
 
             //Корректим размеры
-            SizeF iired_all = memDc.MeasureString("TEST", m_headerFont);
+            SizeF textSize = memDc.MeasureString("TEST", m_headerFont);
             // One measured line height is used for all three title rows; the texts are not
             // measured one by one.
-            Single emSize = iired_all.Height + m_VOffset;
+            Single emSize = textSize.Height + m_VOffset;
             paintRect = new RectangleF(x, y, reportRect.Width, emSize);
 
             s_str = String.Format("ПРОТОКОЛ №{0}", reportData.Results.RecId);
@@ -757,8 +757,8 @@ namespace ZendaVex
             y += 2.5f;
 
             //Корректим размеры
-            SizeF iired_all = memDc.MeasureString("TEST", m_textFont);
-            Single emSize = iired_all.Height + m_VOffset;
+            SizeF textSize = memDc.MeasureString("TEST", m_textFont);
+            Single emSize = textSize.Height + m_VOffset;
             paintRect = new RectangleF(x, y, reportRect.Width, emSize);
             paintRect.Width -= m_rightColWidth;
 
@@ -803,11 +803,11 @@ namespace ZendaVex
             y += paintRect.Height;
 
             s_str = "Параметры, не соответствующие установленным требованиям:";
-            iired_all = memDc.MeasureString(s_str, m_textFont);
+            textSize = memDc.MeasureString(s_str, m_textFont);
             paintRect.Offset(0, paintRect.Height);
             // The label is narrowed to its measured width, so the channel list starts right after
             // it and takes the remaining width.
-            paintRect = new RectangleF(paintRect.X, paintRect.Y, iired_all.Width, paintRect.Height);
+            paintRect = new RectangleF(paintRect.X, paintRect.Y, textSize.Width, paintRect.Height);
             p_text = new ReportPrimitive_Text(s_str, m_textFont, m_textBrush, paintRect, m_leftFormat, debugFramePen);
             paintObjects.Add(p_text);
             paintRect2 = new RectangleF(paintRect.X + paintRect.Width, paintRect.Y, reportRect.Width - paintRect.Width, paintRect.Height);
@@ -865,8 +865,8 @@ namespace ZendaVex
             y += 2.5f;
 
             //Корректим размеры
-            SizeF iired_all = memDc.MeasureString("TEST", m_textFont);
-            Single emSize = iired_all.Height + m_VOffset;
+            SizeF textSize = memDc.MeasureString("TEST", m_textFont);
+            Single emSize = textSize.Height + m_VOffset;
             paintRect = new RectangleF(x, y, reportRect.Width, emSize);
             paintRect.Width -= m_rightColWidth;
 
@@ -924,9 +924,9 @@ namespace ZendaVex
             y += paintRect.Height;
 
             s_str = "Контрольная сумма калибровок";
-            iired_all = memDc.MeasureString(s_str, m_textFont);
+            textSize = memDc.MeasureString(s_str, m_textFont);
             paintRect.Offset(0, paintRect.Height);
-            paintRect = new RectangleF(paintRect.X, paintRect.Y, iired_all.Width, paintRect.Height);
+            paintRect = new RectangleF(paintRect.X, paintRect.Y, textSize.Width, paintRect.Height);
             p_text = new ReportPrimitive_Text(s_str, m_textFont, m_textBrush, paintRect, m_leftFormat, debugFramePen);
             paintObjects.Add(p_text);
             paintRect2 = new RectangleF(paintRect.X + paintRect.Width, paintRect.Y, reportRect.Width - paintRect.Width, paintRect.Height);
@@ -952,7 +952,7 @@ namespace ZendaVex
             float x, y;
             RectangleF paintRect;
             ReportPrimitive_Text p_text = null;
-            SizeF iired_all;
+            SizeF textSize;
             Font realHeaderFont = m_headerFontRostest;
 
             bool _DoesItHave_IOut = DeviceVersion.DoesItHave_IOut(reportData.Results.Version) != 0;
@@ -975,8 +975,8 @@ namespace ZendaVex
             // The block is sized from MeasureString on the whole multi-line string, so each \r\n
             // adds a line of height.
             s_str = String.Format("Форма №{0}\r\nМП 2550-0145-2014 \"Преобразователи измерительные АДИ. Методика поверки\"\r\nГЦИ СИ ФГУП \"ВНИИМ им. Д.И. Менделеева\", 2014 г.", !formNumber.Equals("") ? formNumber : "__________");
-            iired_all = memDc.MeasureString(s_str, realHeaderFont);
-            paintRect = new RectangleF(x, y, reportRect.Width, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont);
+            paintRect = new RectangleF(x, y, reportRect.Width, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont, m_textBrush, paintRect, m_rightFormat, debugFramePen);
             paintObjects.Add(p_text);
             y += paintRect.Height;
@@ -987,8 +987,8 @@ namespace ZendaVex
                 , !isblank ? DateFormatter.Date_DDMMYYYY(reportData.Results.PoverkaDate) : "               ",
                 IkarusClass.MakeStr_DeviceName(reportData.Results.Version),
                 !isblank ? IkarusClass.MakeStr_Serial(reportData.Results.Version) : "          ", strOwner != "" ? strOwner : "___________________");
-            iired_all = memDc.MeasureString(s_str, realHeaderFont);
-            paintRect = new RectangleF(x, y, reportRect.Width, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont);
+            paintRect = new RectangleF(x, y, reportRect.Width, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont, m_textBrush, paintRect, m_centerFormat, debugFramePen);
             paintObjects.Add(p_text);
             y += paintRect.Height;
@@ -1011,7 +1011,7 @@ namespace ZendaVex
             float x, y;
             RectangleF paintRect;
             ReportPrimitive_Text p_text = null;
-            SizeF iired_all;
+            SizeF textSize;
             Font realHeaderFont_value = m_headerFontRostest_TableValue;
             Font realHeaderFont_header = m_headerFontRostest_TableHeader;
 
@@ -1048,78 +1048,78 @@ namespace ZendaVex
             y += 2.5f;
 
             s_str = "Условия поверки";
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_header);
-            paintRect = new RectangleF(x, y, reportRect.Width, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_header);
+            paintRect = new RectangleF(x, y, reportRect.Width, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_header, m_textBrush, paintRect, m_leftFormat, debugFramePen);
             paintObjects.Add(p_text);
             y += paintRect.Height;
 
             s_str = "Наименование параметра";
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_header);
-            paintRect = new RectangleF(x, y, m_col_values1, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_header);
+            paintRect = new RectangleF(x, y, m_col_values1, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_header, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
             s_str = "Требования НД";
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_header);
-            paintRect = new RectangleF(x + m_col_values1, y, m_col_values3_2, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_header);
+            paintRect = new RectangleF(x + m_col_values1, y, m_col_values3_2, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_header, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
             s_str = "Измеренные значения";
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_header);
-            paintRect = new RectangleF(x + m_col_values1 + m_col_values3_2, y, m_col_values3_3, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_header);
+            paintRect = new RectangleF(x + m_col_values1 + m_col_values3_2, y, m_col_values3_3, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_header, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
             y += paintRect.Height;
 
             s_str = "Температура окружающего воздуха, ⁰С";
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_value);
-            paintRect = new RectangleF(x, y, m_col_values1, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_value);
+            paintRect = new RectangleF(x, y, m_col_values1, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_value, m_textBrush, paintRect, m_leftFormat, m_tablePen);
             paintObjects.Add(p_text);
             s_str = s_temper;
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_value);
-            paintRect = new RectangleF(x + m_col_values1, y, m_col_values3_2, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_value);
+            paintRect = new RectangleF(x + m_col_values1, y, m_col_values3_2, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_value, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
             s_str = s_temper_r;
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_value);
-            paintRect = new RectangleF(x + m_col_values1 + m_col_values3_2, y, m_col_values3_3, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_value);
+            paintRect = new RectangleF(x + m_col_values1 + m_col_values3_2, y, m_col_values3_3, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_value, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
             y += paintRect.Height;
 
 
             s_str = "Относительная влажность воздуха, %";
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_value);
-            paintRect = new RectangleF(x, y, m_col_values1, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_value);
+            paintRect = new RectangleF(x, y, m_col_values1, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_value, m_textBrush, paintRect, m_leftFormat, m_tablePen);
             paintObjects.Add(p_text);
             s_str = s_humid;
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_value);
-            paintRect = new RectangleF(x + m_col_values1, y, m_col_values3_2, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_value);
+            paintRect = new RectangleF(x + m_col_values1, y, m_col_values3_2, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_value, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
             s_str = s_humid_r;
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_value);
-            paintRect = new RectangleF(x + m_col_values1 + m_col_values3_2, y, m_col_values3_3, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_value);
+            paintRect = new RectangleF(x + m_col_values1 + m_col_values3_2, y, m_col_values3_3, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_value, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
             y += paintRect.Height;
 
 
             s_str = "Атмосферное давление, кПа";
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_value);
-            paintRect = new RectangleF(x, y, m_col_values1, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_value);
+            paintRect = new RectangleF(x, y, m_col_values1, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_value, m_textBrush, paintRect, m_leftFormat, m_tablePen);
             paintObjects.Add(p_text);
             s_str = s_pressure;
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_value);
-            paintRect = new RectangleF(x + m_col_values1, y, m_col_values3_2, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_value);
+            paintRect = new RectangleF(x + m_col_values1, y, m_col_values3_2, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_value, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
             s_str = s_pressure_r;
-            iired_all = memDc.MeasureString(s_str, realHeaderFont_value);
-            paintRect = new RectangleF(x + m_col_values1 + m_col_values3_2, y, m_col_values3_3, iired_all.Height + m_VOffset);
+            textSize = memDc.MeasureString(s_str, realHeaderFont_value);
+            paintRect = new RectangleF(x + m_col_values1 + m_col_values3_2, y, m_col_values3_3, textSize.Height + m_VOffset);
             p_text = new ReportPrimitive_Text(s_str, realHeaderFont_value, m_textBrush, paintRect, m_centerFormat, m_tablePen);
             paintObjects.Add(p_text);
             y += paintRect.Height;
@@ -1250,14 +1250,14 @@ namespace ZendaVex
 
             // rowHeight is one bold line, rowHeight1 two bold lines, and rowHeight2 one regular
             // line.
-            SizeF iired_all = memDc.MeasureString("Обозначение", m_textFontBold);
-            rowHeight = iired_all.Height + m_VOffset;
+            SizeF textSize = memDc.MeasureString("Обозначение", m_textFontBold);
+            rowHeight = textSize.Height + m_VOffset;
 
-            iired_all = memDc.MeasureString("Единицы\r\nизмерения", m_textFontBold);
-            rowHeight1 = iired_all.Height + m_VOffset;
+            textSize = memDc.MeasureString("Единицы\r\nизмерения", m_textFontBold);
+            rowHeight1 = textSize.Height + m_VOffset;
 
-            iired_all = memDc.MeasureString("1", m_textFont);
-            rowHeight2 = iired_all.Height + m_VOffset;
+            textSize = memDc.MeasureString("1", m_textFont);
+            rowHeight2 = textSize.Height + m_VOffset;
             
             ResultAnalizer results = reportData.Results;
             Boolean _DoesItHave_IOut = DeviceVersion.DoesItHave_IOut(reportData.Results.Version) != 0;
@@ -1468,9 +1468,9 @@ namespace ZendaVex
             float _Y = yOffset;
             float rowHeight;
 
-            SizeF iired_all = memDc.MeasureString("TEST", m_textFont);
+            SizeF textSize = memDc.MeasureString("TEST", m_textFont);
 
-            rowHeight = iired_all.Height + m_VOffset;
+            rowHeight = textSize.Height + m_VOffset;
 
             paintRect = new RectangleF(reportRect.X, _Y, reportRect.Width, rowHeight);
             s_str = String.Format("Заключение: {0}", strbadchanels == "" ? "годен" : "не годен");

@@ -51,7 +51,7 @@ namespace ZendaVex
             {
                 rdata = new List<ReportViewer.ReportData>();
                 for (pos = 0; pos < values.Count; pos++)
-                    rdata.Add((ReportViewer.ReportData)new ReportData_Poverka(values[pos]));
+                    rdata.Add(new ReportData_Poverka(values[pos]));
             }
             ctrl.ReportGenerator = reportGenerator;
             ctrl.ReportData = rdata;
